@@ -1,0 +1,7 @@
+namespace Sellano.Codec.AvControl
+{
+    public interface IAvCommandDispatcher
+    {
+        void Dispatch(string srcId, EnumAvCommand cmd);
+    }
+}

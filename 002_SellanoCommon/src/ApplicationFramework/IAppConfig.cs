@@ -1,0 +1,7 @@
+namespace Sellano.Common
+{
+	public interface IAppConfig
+	{
+		string GetConfig(string key, string defaultValue);
+	}
+}

@@ -1,0 +1,8 @@
+namespace Sellano.Common
+{
+    public enum DuplicateAttributeRemovalOptions
+    {
+        KeepFirstAppearance,
+        KeepLastAppearance
+    }
+}

@@ -1,0 +1,11 @@
+namespace Sellano.Common
+{
+    public enum SellanoApplicationType
+    {
+        VideoCallCenter,
+        VOI,
+        vControlPRO,
+        vControlAgent,
+        vControlServer
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sellano.Common.Expression
+{
+	public interface IMacroResolver
+	{
+		object Resolve(string variableName);
+	}
+}
