@@ -404,7 +404,7 @@ namespace Sellano.Codec.D3
         {
             logger.Trace("{0} started. Parameters: input: ({1})", LogHelper.LogMethod(), input);
 
-            if (OutputMode == DataOutputMode.LINE)
+            if (OutputMode == DataOutputMode.Line)
             {
                 string line = "";
                 StringReader readr = new StringReader(input);

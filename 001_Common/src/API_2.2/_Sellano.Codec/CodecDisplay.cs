@@ -189,7 +189,7 @@ namespace Sellano.Codec
             if (__layout != null)
             {
                 Rectangle re;
-                foreach (var vo in __layout.FrameInfo)
+                foreach (LayoutFrameInfo vo in __layout.FrameInfo)
                 {
                     re = new Rectangle(vo.PositionX, vo.PositionY, vo.Width, vo.Height);
                     al.Add(string.Format("{0}:{1}:{2}:{3}", vo.VideoSourceId, re.ToString(), vo.VideoSourceType, vo.bMaximized));

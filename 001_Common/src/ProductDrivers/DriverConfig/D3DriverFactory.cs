@@ -16,6 +16,14 @@ namespace Sellano.Codec.D3
             _package.PostConstruct();
         }
 
+        /// <summary>
+        /// The id of the package's codec series
+        /// </summary>
+        internal string SeriesId
+        {
+            get { return _package.CodecSeries[0].id; }
+        }
+
         public D3CodecDriver LoadDriver(CodecInfo codecInfo) 
         {
             logger.Trace("{0} started. Parameters: "

@@ -511,7 +511,7 @@ using System.Text;
             callStatEntry.callParticipants.Add(new CallParticipant() { DisplayName = matches[3] });
             callStatEntry.CallSetupProtocol = matches[4];
             callStatEntry.CallID = Convert.ToInt32(matches[5]);
-            callStatEntry.Status = matches[6].Equals("Connected", StringComparison.OrdinalIgnoreCase) ? eCallStatus.CALL_STATUS_REMOTE_ANSWERED : eCallStatus.CALL_STATUS_IN_CALL;
+            callStatEntry.Status = matches[6].Equals("Connected", StringComparison.OrdinalIgnoreCase) ? eCallStatus.eCallConnected : eCallStatus.eCallProceeding;
             callStatEntry.Duration = matches[7];
 			callStatEntry.StartTime = DateTime.UtcNow.Subtract(TimeSpan.FromSeconds(Convert.ToInt32(matches[7])));
 			return new[] { callStatEntry };

@@ -1,0 +1,383 @@
+// Codec stand-in: a plain replacement for a video-conferencing codec, which is a device and is not rebuilt.
+// It listens on a host and port (127.0.0.1 by default), speaks the text-line transport of TelnetChannel
+// (no negotiation), keeps a codec's state and answers each command from that state with its lines and the
+// end marker "** end". Connections that sent "xFeedback register" get an event line whenever the state changes.
+// Start by hand: mono CodecStandIn.exe <port> [host] [model]
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace Sellano.Stubs
+{
+    /// <summary>
+    /// A call the stand-in codec has
+    /// </summary>
+    public class StandInCall
+    {
+        public int Id;
+        public string Number;
+        public string Status;
+    }
+
+    public class CodecStandIn : IDisposable
+    {
+        public const string EndMarker = "** end";
+
+        private readonly TcpListener _listener;
+        private readonly List<TextWriter> _feedbackClients = new List<TextWriter>();
+        private readonly List<Regex> _patterns = new List<Regex>();
+        private readonly List<Func<Match, TextWriter, IEnumerable<string>>> _handlers = new List<Func<Match, TextWriter, IEnumerable<string>>>();
+        private readonly List<TcpClient> _clients = new List<TcpClient>();
+        private volatile bool _stopped;
+        private int _nextCallId = 1;
+
+        public string Model;
+        public string Firmware = "ce9.1.0";
+        public string Serial = "SN0001";
+        public bool Mute;
+        public int Volume = 50;
+        public bool Selfview;
+        public string Presentation = "Off";
+        public int PresentationConnector;
+        public readonly List<StandInCall> Calls = new List<StandInCall>();
+        public readonly List<string> Received = new List<string>();
+
+        /// <summary>
+        /// Milliseconds before the far end answers a dialled call
+        /// </summary>
+        public int AnswerDelay = 1500;
+
+        public CodecStandIn(string host, int port, string model = "Sellano Room 55")
+        {
+            Model = model;
+            _listener = new TcpListener(IPAddress.Parse(host), port);
+            Add(@"^xStatus SystemUnit$", (m, w) => new[]
+            {
+                "*s SystemUnit ProductId: " + Model,
+                "*s SystemUnit Software Version: " + Firmware,
+                "*s SystemUnit Hardware Serial: " + Serial,
+            });
+            Add(@"^xFeedback register$", (m, w) =>
+            {
+                lock (_feedbackClients)
+                {
+                    _feedbackClients.Add(w);
+                }
+                return new string[0];
+            });
+            Add(@"^xFeedback force$", (m, w) =>
+            {
+                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(200); SendState(w); });
+                return new string[0];
+            });
+            Add(@"^xCommand Ping$", (m, w) => new[] { "*r Ping: OK" });
+            Add(@"^xCommand Dial Number: ?(\S*)$", (m, w) => Dial(m.Groups[1].Value));
+            Add(@"^xCommand Call (Accept|Reject|Disconnect) CallId: ?(\d*)$", (m, w) => CallCommand(m.Groups[1].Value, m.Groups[2].Value));
+            Add(@"^xCommand Call DisconnectAll$", (m, w) =>
+            {
+                foreach (var call in CallsSnapshot())
+                {
+                    EndCall(call);
+                }
+                return new string[0];
+            });
+            Add(@"^xStatus Call$", (m, w) => CallsSnapshot().Select(CallLine));
+            Add(@"^xConfiguration Audio Microphones Mute: (\w+)$", (m, w) =>
+            {
+                Mute = ParseBool(m.Groups[1].Value);
+                Event("*e Audio Microphones Mute: " + Mute);
+                return new string[0];
+            });
+            Add(@"^xCommand Audio Volume Set Level: (\d+)$", (m, w) =>
+            {
+                Volume = int.Parse(m.Groups[1].Value);
+                Event("*e Audio Volume: " + Volume);
+                return new string[0];
+            });
+            Add(@"^xConfiguration Video Selfview: (\w+)$", (m, w) =>
+            {
+                Selfview = ParseBool(m.Groups[1].Value);
+                Event("*e Video Selfview: " + Selfview);
+                return new string[0];
+            });
+            Add(@"^xCommand Presentation Start(?: ConnectorId: (\d+))?$", (m, w) =>
+            {
+                Presentation = "Sending";
+                PresentationConnector = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : 1;
+                Event("*e Conference Presentation Mode: " + Presentation);
+                return new string[0];
+            });
+            Add(@"^xCommand Presentation Stop$", (m, w) =>
+            {
+                Presentation = "Off";
+                Event("*e Conference Presentation Mode: " + Presentation);
+                return new string[0];
+            });
+        }
+
+        /// <summary>
+        /// Adds a command: a regex over the whole line and the lines it answers before the end marker
+        /// </summary>
+        public void Add(string pattern, Func<Match, TextWriter, IEnumerable<string>> handler)
+        {
+            _patterns.Add(new Regex(pattern));
+            _handlers.Add(handler);
+        }
+
+        public void Start()
+        {
+            _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            _listener.Start();
+            new Thread(Accept) { IsBackground = true, Name = "CodecStandIn" }.Start();
+        }
+
+        private void Accept()
+        {
+            while (!_stopped)
+            {
+                TcpClient client;
+                try
+                {
+                    client = _listener.AcceptTcpClient();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                lock (_clients)
+                {
+                    _clients.Add(client);
+                }
+                new Thread(() =>
+                {
+                    var stream = client.GetStream();
+                    Serve(new StreamReader(stream), new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" });
+                }) { IsBackground = true }.Start();
+            }
+        }
+
+        /// <summary>
+        /// Serves one session: a welcome line, then a reply to each command line until the input ends
+        /// </summary>
+        public void Serve(TextReader reader, TextWriter writer)
+        {
+            try
+            {
+                Write(writer, "Welcome to " + Model);
+                string line;
+                while (!_stopped && (line = reader.ReadLine()) != null)
+                {
+                    line = line.Trim();
+                    if (line.Length == 0)
+                    {
+                        continue;
+                    }
+                    lock (Received)
+                    {
+                        Received.Add(line);
+                    }
+                    var reply = new List<string>();
+                    int i = _patterns.FindIndex(p => p.IsMatch(line));
+                    if (i < 0)
+                    {
+                        reply.Add("*r Error: Unknown command '" + line + "'");
+                    }
+                    else
+                    {
+                        reply.AddRange(_handlers[i](_patterns[i].Match(line), writer));
+                    }
+                    reply.Add(EndMarker);
+                    Write(writer, reply.ToArray());
+                }
+            }
+            catch (IOException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            finally
+            {
+                lock (_feedbackClients)
+                {
+                    _feedbackClients.Remove(writer);
+                }
+            }
+        }
+
+        private static void Write(TextWriter writer, params string[] lines)
+        {
+            lock (writer)
+            {
+                foreach (var l in lines)
+                {
+                    writer.WriteLine(l);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes an event line to every connection that registered for feedback
+        /// </summary>
+        public void Event(string line)
+        {
+            TextWriter[] clients;
+            lock (_feedbackClients)
+            {
+                clients = _feedbackClients.ToArray();
+            }
+            foreach (var client in clients)
+            {
+                try
+                {
+                    Write(client, line);
+                }
+                catch (Exception)
+                {
+                    lock (_feedbackClients)
+                    {
+                        _feedbackClients.Remove(client);
+                    }
+                }
+            }
+        }
+
+        private void SendState(TextWriter writer)
+        {
+            var lines = CallsSnapshot().Select(c => "*e " + CallLine(c).Substring(3)).ToList();
+            lines.Add("*e Audio Microphones Mute: " + Mute);
+            lines.Add("*e Audio Volume: " + Volume);
+            lines.Add("*e Video Selfview: " + Selfview);
+            lines.Add("*e Conference Presentation Mode: " + Presentation);
+            try
+            {
+                Write(writer, lines.ToArray());
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private static bool ParseBool(string value)
+        {
+            return value.Equals("True", StringComparison.OrdinalIgnoreCase) || value.Equals("On", StringComparison.OrdinalIgnoreCase);
+        }
+
+        #region calls
+
+        public List<StandInCall> CallsSnapshot()
+        {
+            lock (Calls)
+            {
+                return Calls.ToList();
+            }
+        }
+
+        private static string CallLine(StandInCall call)
+        {
+            return string.Format("*s Call {0} Status: {1} Number: {2}", call.Id, call.Status, call.Number);
+        }
+
+        private void SetStatus(StandInCall call, string status)
+        {
+            call.Status = status;
+            Event("*e " + CallLine(call).Substring(3));
+        }
+
+        private IEnumerable<string> Dial(string number)
+        {
+            if (number.Length == 0)
+            {
+                return new[] { "*r Dial Error: Number missing" };
+            }
+            var call = new StandInCall { Number = number };
+            lock (Calls)
+            {
+                call.Id = _nextCallId++;
+                Calls.Add(call);
+            }
+            SetStatus(call, "Ringing");
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                Thread.Sleep(AnswerDelay);
+                if (call.Status == "Ringing")
+                {
+                    SetStatus(call, "Connected");
+                }
+            });
+            return new[] { "*r Dial CallId: " + call.Id };
+        }
+
+        /// <summary>
+        /// A far end calls this codec
+        /// </summary>
+        public StandInCall IncomingCall(string number)
+        {
+            var call = new StandInCall { Number = number };
+            lock (Calls)
+            {
+                call.Id = _nextCallId++;
+                Calls.Add(call);
+            }
+            SetStatus(call, "Incoming");
+            return call;
+        }
+
+        private IEnumerable<string> CallCommand(string action, string id)
+        {
+            var call = CallsSnapshot().FirstOrDefault(c => c.Id.ToString() == id);
+            if (call == null)
+            {
+                return new[] { "*r Call Error: No call " + id };
+            }
+            if (action == "Accept")
+            {
+                SetStatus(call, "Connected");
+            }
+            else
+            {
+                EndCall(call);
+            }
+            return new string[0];
+        }
+
+        private void EndCall(StandInCall call)
+        {
+            lock (Calls)
+            {
+                Calls.Remove(call);
+            }
+            SetStatus(call, "Disconnected");
+        }
+
+        #endregion
+
+        public void Dispose()
+        {
+            _stopped = true;
+            _listener.Stop();
+            lock (_clients)
+            {
+                foreach (var client in _clients)
+                {
+                    client.Close();
+                }
+            }
+        }
+
+        public static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 50023;
+            string host = args.Length > 1 ? args[1] : "127.0.0.1";
+            var standIn = args.Length > 2 ? new CodecStandIn(host, port, args[2]) : new CodecStandIn(host, port);
+            standIn.Start();
+            Console.WriteLine("Codec stand-in '{0}' listening on {1}:{2}", standIn.Model, host, port);
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
