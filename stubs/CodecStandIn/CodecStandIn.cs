@@ -44,6 +44,8 @@ namespace Sellano.Stubs
         public bool Selfview;
         public string Presentation = "Off";
         public int PresentationConnector;
+        public bool SignedIn = true;
+        public int MainSource = 1;
         public readonly List<StandInCall> Calls = new List<StandInCall>();
         public readonly List<string> Received = new List<string>();
 
@@ -110,6 +112,14 @@ namespace Sellano.Stubs
                 Presentation = "Sending";
                 PresentationConnector = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : 1;
                 Event("*e Conference Presentation Mode: " + Presentation);
+                return new string[0];
+            });
+            Add(@"^xStatus Audio Volume$", (m, w) => new[] { "*s Audio Volume: " + Volume });
+            Add(@"^xStatus Audio Microphones Mute$", (m, w) => new[] { "*s Audio Microphones Mute: " + Mute });
+            Add(@"^xConfiguration Video MainVideoSource: (\d+)$", (m, w) =>
+            {
+                MainSource = int.Parse(m.Groups[1].Value);
+                Event("*e Video MainVideoSource: " + MainSource);
                 return new string[0];
             });
             Add(@"^xCommand Presentation Stop$", (m, w) =>
@@ -247,6 +257,15 @@ namespace Sellano.Stubs
             }
         }
 
+        /// <summary>
+        /// A user signs in to or out of the codec
+        /// </summary>
+        public void SignIn(bool signedIn)
+        {
+            SignedIn = signedIn;
+            Event("*e SystemUnit SignedIn: " + SignedIn);
+        }
+
         private void SendState(TextWriter writer)
         {
             var lines = CallsSnapshot().Select(c => "*e " + CallLine(c).Substring(3)).ToList();
@@ -254,6 +273,7 @@ namespace Sellano.Stubs
             lines.Add("*e Audio Volume: " + Volume);
             lines.Add("*e Video Selfview: " + Selfview);
             lines.Add("*e Conference Presentation Mode: " + Presentation);
+            lines.Add("*e SystemUnit SignedIn: " + SignedIn);
             try
             {
                 Write(writer, lines.ToArray());

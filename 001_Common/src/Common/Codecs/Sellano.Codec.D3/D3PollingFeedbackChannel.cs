@@ -305,6 +305,7 @@ namespace Sellano.Codec.D3
                     if (filteredResult != null)
                     {
                         this.ProcessData(filteredResult);
+                        kvp.Value(filteredResult);
                     }
                 }
             }
