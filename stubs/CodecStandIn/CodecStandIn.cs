@@ -22,6 +22,36 @@ namespace Sellano.Stubs
         public int Id;
         public string Number;
         public string Status;
+
+        /// <summary>
+        /// Media channel figures by channel name (RxAudio, TxAudio, RxVideo, TxVideo)
+        /// </summary>
+        public readonly Dictionary<string, StandInChannel> Channels = new Dictionary<string, StandInChannel>
+        {
+            { "RxAudio", new StandInChannel { Codec = "G722", BitRate = 64000 } },
+            { "TxAudio", new StandInChannel { Codec = "G722", BitRate = 64000 } },
+            { "RxVideo", new StandInChannel { Codec = "H264", BitRate = 1920000 } },
+            { "TxVideo", new StandInChannel { Codec = "H264", BitRate = 1920000 } },
+        };
+    }
+
+    public class StandInChannel
+    {
+        public string Codec;
+        public int BitRate;
+        public int Lost;
+        public int Packets = 1000;
+    }
+
+    /// <summary>
+    /// A directory entry: a folder when Number is null
+    /// </summary>
+    public class StandInContact
+    {
+        public string Folder;
+        public string Id;
+        public string Name;
+        public string Number;
     }
 
     public class CodecStandIn : IDisposable
@@ -46,6 +76,23 @@ namespace Sellano.Stubs
         public int PresentationConnector;
         public bool SignedIn = true;
         public int MainSource = 1;
+        public int PresentationSource = 2;
+        public bool Standby;
+        public int Pan, Tilt, Zoom;
+        public string CameraMotion = "Stopped";
+        public int ActivePreset;
+        public int PeopleCount = 3;
+        public readonly Dictionary<int, string> Presets = new Dictionary<int, string> { { 1, "Front" }, { 2, "Whiteboard" } };
+        public readonly List<string> FarEnd = new List<string>();
+        public readonly List<StandInContact> Directory = new List<StandInContact>
+        {
+            new StandInContact { Id = "f1", Name = "Sales" },
+            new StandInContact { Id = "f2", Name = "Support" },
+            new StandInContact { Name = "Reception", Number = "100" },
+            new StandInContact { Folder = "f1", Name = "Alice", Number = "1001" },
+            new StandInContact { Folder = "f1", Name = "Bob", Number = "1002" },
+            new StandInContact { Folder = "f2", Name = "Carol", Number = "2001" },
+        };
         public readonly List<StandInCall> Calls = new List<StandInCall>();
         public readonly List<string> Received = new List<string>();
 
@@ -122,6 +169,83 @@ namespace Sellano.Stubs
                 Event("*e Video MainVideoSource: " + MainSource);
                 return new string[0];
             });
+            Add(@"^xConfiguration Video DefaultPresentationSource: (\d+)$", (m, w) =>
+            {
+                PresentationSource = int.Parse(m.Groups[1].Value);
+                return new string[0];
+            });
+            Add(@"^xStatus Video Input$", (m, w) => new[]
+            {
+                "*s Video Input Source 1 Name: Camera Connected: True Signal: OK",
+                "*s Video Input Source 2 Name: PC Connected: " + (PresentationSource == 2) + " Signal: OK",
+                "*s Video Output Connector 1 Name: Monitor Role: First Connected: True",
+                "*s Video MainVideoSource: " + MainSource + " PresentationSource: " + PresentationSource,
+            });
+            Add(@"^xConfiguration$", (m, w) => new[] { "*c Configuration SystemName: " + Model.Replace(' ', '-') + " SipUri: room@example.test H323Alias: room" });
+            Add(@"^xStatus Network Ethernet Speed$", (m, w) => new[] { "*s Network 1 Ethernet Speed: 1000full" });
+            Add(@"^xStatus RoomAnalytics PeopleCount Current$", (m, w) => new[] { "*s RoomAnalytics PeopleCount Current: " + PeopleCount });
+            Add(@"^xStatus Conference Presentation LocalInstance$", (m, w) => new[] { "*s Conference Presentation LocalInstance Active: " + (Presentation == "Sending") });
+            Add(@"^xStatus Peripherals ConnectedDevice$", (m, w) => new[]
+            {
+                "*s Peripherals ConnectedDevice 1 Name: Navigator",
+                "*s Peripherals ConnectedDevice 1 Status: Connected",
+                "*s Peripherals ConnectedDevice 1 Type: TouchPanel",
+            });
+            Add(@"^xStatus Audio Microphones$", (m, w) => new[]
+            {
+                "*s Audio Microphone 1 ConnectionStatus: Connected",
+                "*s Audio Microphone 2 ConnectionStatus: NotConnected",
+            });
+            Add(@"^xStatus Call (\d+) Active$", (m, w) => new[] { "*s Call Active: " + CallsSnapshot().Any(c => c.Id.ToString() == m.Groups[1].Value) });
+            Add(@"^xStatus MediaChannels(?: Call:\s*(\d*))?$", (m, w) => CallsSnapshot()
+                .Where(c => m.Groups[1].Value.Length == 0 || c.Id.ToString() == m.Groups[1].Value)
+                .SelectMany(c => c.Channels.Select(ch => string.Format("*s Call {0} {1} Codec: {2} Rate: {3} Lost: {4} Packets: {5}",
+                    c.Id, ch.Key, ch.Value.Codec, ch.Value.BitRate, ch.Value.Lost, ch.Value.Packets))));
+            Add(@"^xCommand Camera Ramp CameraId: (\d+) (Pan|Tilt|Zoom): (\w+)$", (m, w) =>
+            {
+                string value = m.Groups[3].Value;
+                CameraMotion = value == "Stop" ? "Stopped" : m.Groups[2].Value + " " + value;
+                int step = value == "Left" || value == "Down" || value == "Out" ? -1 : value == "Stop" ? 0 : 1;
+                if (m.Groups[2].Value == "Pan") Pan += step;
+                else if (m.Groups[2].Value == "Tilt") Tilt += step;
+                else Zoom += step;
+                return new string[0];
+            });
+            Add(@"^xCommand FarEndControl (.+) CallId: (\d+)(.*)$", (m, w) =>
+            {
+                if (CallsSnapshot().All(c => c.Id.ToString() != m.Groups[2].Value))
+                {
+                    return new[] { "*r FarEndControl Error: No call " + m.Groups[2].Value };
+                }
+                lock (FarEnd)
+                {
+                    FarEnd.Add(m.Groups[2].Value + " " + m.Groups[1].Value + m.Groups[3].Value);
+                }
+                return new string[0];
+            });
+            Add(@"^xCommand Preset List$", (m, w) => Presets.Select(p => string.Format("*r Preset {0} Name: {1}", p.Key, p.Value)));
+            Add(@"^xCommand Preset Activate PresetId: (\d+)$", (m, w) =>
+            {
+                int id = int.Parse(m.Groups[1].Value);
+                if (!Presets.ContainsKey(id))
+                {
+                    return new[] { "*r Preset Error: No preset " + id };
+                }
+                ActivePreset = id;
+                return new string[0];
+            });
+            Add(@"^xCommand Standby (Activate|Deactivate)$", (m, w) =>
+            {
+                Standby = m.Groups[1].Value == "Activate";
+                return new string[0];
+            });
+            Add(@"^xCommand Phonebook Search(?: FolderId: (\S+))?(?: SearchString: (.*) Offset: (\d+))?$", (m, w) =>
+                Directory.Where(c => m.Groups[2].Success
+                        ? c.Number != null && c.Name.IndexOf(m.Groups[2].Value, StringComparison.OrdinalIgnoreCase) >= 0
+                        : c.Folder == (m.Groups[1].Success ? m.Groups[1].Value : null))
+                    .Select(c => c.Number == null
+                        ? string.Format("*r Folder FolderId: {0} Name: {1}", c.Id, c.Name)
+                        : string.Format("*r Contact Name: {0} Number: {1}", c.Name, c.Number)));
             Add(@"^xCommand Presentation Stop$", (m, w) =>
             {
                 Presentation = "Off";

@@ -530,6 +530,10 @@ public class D3CommandChannel : IDisposable, ID3CommandChannel
             {
                 rCallStatsArray = new CallStatsEntry[] { (CallStatsEntry) result };
             }
+            else if (result is object[])
+            {
+                rCallStatsArray = ((object[]) result).OfType<CallStatsEntry>().ToArray();
+            }
             else
             {
                 rCallStatsArray = new CallStatsEntry[0]; //default to an empty array

@@ -239,7 +239,11 @@ namespace Sellano.Codec.D3
             bool found = false;
             do
             {
-                string candidateResponse = _response.ToString();
+                string candidateResponse;
+                lock (readLock)
+                {
+                    candidateResponse = _response.ToString();
+                }
 
                 if (candidateResponse.Length == lastResponseLength)
                 {
@@ -253,7 +257,7 @@ namespace Sellano.Codec.D3
 
                     foreach (string str in expectedList)
                     {
-                        found = (_response.ToString().IndexOf(str) >= 0);
+                        found = (candidateResponse.IndexOf(str) >= 0);
                         if (found)
                         {
                             //Sleep to clear FD comments and to really, really make sure the closing tag came in. Really important.

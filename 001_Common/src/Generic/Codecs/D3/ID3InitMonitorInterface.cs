@@ -37,9 +37,9 @@ namespace Sellano.Codec.D3
             if (liResult == null || liResult.Count == 0)
                 return null;
 
-            foreach (EndpointSnapshotCQR ep in liResult)
+            foreach (object ep in liResult)
             {
-                foreach (Call call in ep.calls)
+                foreach (Call call in ep is EndpointSnapshotCQR ? ((EndpointSnapshotCQR)ep).calls : new List<Call> { (Call)ep })
                 {
                     Call Res = FindCall(Convert.ToInt32(call.id), snapshot);
                     if (Res == null)
@@ -190,33 +190,33 @@ namespace Sellano.Codec.D3
             logger.Trace(LogHelper.LogMethod() + " started.");
 
             // Use reflection to merge calls
-            foreach (PropertyInfo pi in primary.GetType().GetProperties())
+            foreach (FieldInfo pi in primary.GetType().GetFields())
             {
-                object getpi = pi.GetGetMethod().Invoke(primary, null);
-                object getsec = pi.GetGetMethod().Invoke(secondary, null);
+                object getpi = pi.GetValue(primary);
+                object getsec = pi.GetValue(secondary);
 
                 if (getpi == null)
                 {
-                    pi.GetSetMethod().Invoke(primary, new object[] { getsec });
+                    pi.SetValue(primary, getsec);
                 }
                 else if (getsec == null)
                 {
                     continue;
                 }
-                if (pi.PropertyType == typeof(int))
+                if (pi.FieldType == typeof(int))
                 {
                     if ((int)getsec != -1)
-                        pi.GetSetMethod().Invoke(primary, new object[] { getsec });
+                        pi.SetValue(primary, getsec);
                 }
-                else if (pi.PropertyType == typeof(String))
+                else if (pi.FieldType == typeof(String))
                 {
                     if (getsec != null)
-                        pi.GetSetMethod().Invoke(primary, new object[] { getsec });
+                        pi.SetValue(primary, getsec);
                 }
-                else if (pi.PropertyType == typeof(Channel))
+                else if (pi.FieldType == typeof(Channel))
                 {
                     if (getpi == null)
-                        pi.GetSetMethod().Invoke(primary, new object[] { getsec });
+                        pi.SetValue(primary, getsec);
                     else if (getsec != null)
                         MergeWith(getpi, getsec);
                 }
