@@ -3,6 +3,8 @@
 // (no negotiation), keeps a codec's state and answers each command from that state with its lines and the
 // end marker "** end". Connections that sent "xFeedback register" get an event line whenever the state changes.
 // Start by hand: mono CodecStandIn.exe <port> [host] [model]
+// With --stdio <port> it serves one session on its standard input and output (the SSH server's session command),
+// relaying it to the stand-in listening on 127.0.0.1:<port> so that all sessions share one codec state.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -514,8 +516,44 @@ namespace Sellano.Stubs
             }
         }
 
+        /// <summary>
+        /// Serves a session on standard input and output by relaying its lines to the stand-in listening on
+        /// 127.0.0.1 at the port, so that every session (SSH ones included) shares that stand-in's codec state
+        /// </summary>
+        private static void Relay(int port)
+        {
+            var client = new TcpClient("127.0.0.1", port);
+            var stream = client.GetStream();
+            // raw standard streams: System.Console's terminal driver would query and change the session's terminal
+            var output = new StreamWriter(Console.OpenStandardOutput());
+            var input = new StreamReader(Console.OpenStandardInput());
+            new Thread(() =>
+            {
+                var reader = new StreamReader(stream);
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    output.WriteLine(line);
+                    output.Flush();
+                }
+                Environment.Exit(0);
+            }) { IsBackground = true }.Start();
+            var writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" };
+            string command;
+            while ((command = input.ReadLine()) != null)
+            {
+                writer.WriteLine(command);
+            }
+            client.Close();
+        }
+
         public static void Main(string[] args)
         {
+            if (args.Length > 1 && args[0] == "--stdio")
+            {
+                Relay(int.Parse(args[1]));
+                return;
+            }
             int port = args.Length > 0 ? int.Parse(args[0]) : 50023;
             string host = args.Length > 1 ? args[1] : "127.0.0.1";
             var standIn = args.Length > 2 ? new CodecStandIn(host, port, args[2]) : new CodecStandIn(host, port);

@@ -32,7 +32,12 @@ namespace Sellano.Tests
 
         protected ICodecDriver Driver
         {
-            get { return _driver ?? (_driver = Manager.LoadAndInitDriver(new CodecInfo { Name = "test", Host = "127.0.0.1", EndpointId = 1 })); }
+            get { return _driver ?? (_driver = Manager.LoadAndInitDriver(Info())); }
+        }
+
+        protected virtual CodecInfo Info()
+        {
+            return new CodecInfo { Name = "test", Host = "127.0.0.1", EndpointId = 1 };
         }
 
         protected T Interface<T>() where T : ICodecInterface

@@ -19,6 +19,7 @@ namespace Sellano.Codec.D3
         private readonly int _channelTimeOut;
         private readonly SnmpParams _snmpParams;
         private ID3CodecIOInterface _ioInterface;
+        private string _feedbackSplit;
 
         public bool HasChannelIoInterface
         {
@@ -48,6 +49,11 @@ namespace Sellano.Codec.D3
             {
                 var sshChannel = new SshCombinedChannel(this._codecHost, this._codecPort, this._codecUsername, this._codecPassword, channelDescription);
                 sshChannel.ChannelDescription = channelDescription + "D3 SSH";
+                if (_feedbackSplit != null)
+                {
+                    // a re-initialized combined channel keeps routing the feedback registered on this channel
+                    sshChannel.RegisterFeedbackSplit(_feedbackSplit);
+                }
                 this._ioInterface = sshChannel;
             }
             else if (this._codecProtocol == XstConnectionProtocol.ssh)
@@ -262,6 +268,7 @@ namespace Sellano.Codec.D3
             logger.Trace("{0} started. Parameters: splitStr: ({1})", Sellano.Common.LogHelper.LogMethod(),
                 splitStr
                 );
+            this._feedbackSplit = splitStr;
             this._ioInterface.RegisterFeedbackSplit(splitStr);
         }
 
