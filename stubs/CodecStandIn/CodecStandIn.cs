@@ -2,7 +2,9 @@
 // It listens on a host and port (127.0.0.1 by default), speaks the text-line transport of TelnetChannel
 // (no negotiation), keeps a codec's state and answers each command from that state with its lines and the
 // end marker "** end". Connections that sent "xFeedback register" get an event line whenever the state changes.
-// Start by hand: mono CodecStandIn.exe <port> [host] [model]
+// Its HTTP side (StartHttp) is the codec's web interface: a REST path per status value and the web sign-in,
+// CSRF token, batch and sign-out calls, checking the user and password it was started with.
+// Start by hand: mono CodecStandIn.exe <port> [host] [model] [--http <port> <user> <password>]
 // With --stdio <port> it serves one session on its standard input and output (the SSH server's session command),
 // relaying it to the stand-in listening on 127.0.0.1:<port> so that all sessions share one codec state.
 using System;
@@ -11,6 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -503,9 +506,158 @@ namespace Sellano.Stubs
 
         #endregion
 
+        #region web interface
+
+        private HttpListener _http;
+        /// <summary>
+        /// The user and password that the web interface accepts
+        /// </summary>
+        public string WebUser, WebPassword;
+        private readonly string _session = Guid.NewGuid().ToString("N");
+        private readonly string _csrfToken = Guid.NewGuid().ToString("N");
+
+        /// <summary>
+        /// Starts the codec's web interface on 127.0.0.1 at the port
+        /// </summary>
+        public void StartHttp(int port, string user, string password)
+        {
+            WebUser = user;
+            WebPassword = password;
+            _http = new HttpListener();
+            _http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _http.Start();
+            new Thread(() =>
+            {
+                while (!_stopped)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = _http.GetContext();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                    try
+                    {
+                        Answer(context);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }) { IsBackground = true, Name = "CodecStandInHttp" }.Start();
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            var request = context.Request;
+            string path = request.Url.AbsolutePath;
+            lock (Received)
+            {
+                Received.Add(request.HttpMethod + " " + path);
+            }
+            int status = 200;
+            string body = "";
+            var cookie = request.Cookies["SessionId"];
+            bool signedIn = cookie != null && cookie.Value == _session;
+            string authorization = request.Headers["Authorization"] ?? "";
+            bool authorized = authorization == "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(WebUser + ":" + WebPassword));
+            if (path.StartsWith("/status/"))
+            {
+                string value = authorized ? StatusValue(path.Substring(8)) : null;
+                status = !authorized ? 401 : value == null ? 404 : 200;
+                body = value ?? "";
+            }
+            else if (path == "/web/signin/open" && request.HttpMethod == "POST")
+            {
+                status = authorized ? 200 : 401;
+                if (authorized)
+                {
+                    context.Response.AppendCookie(new Cookie("SessionId", _session, "/"));
+                    body = "{\"result\":\"ok\"}";
+                }
+            }
+            else if (path == "/web")
+            {
+                status = signedIn ? 200 : 401;
+                body = signedIn ? "<html><script>var config = {\"csrfToken\":\"" + _csrfToken + "\"};</script></html>" : "";
+            }
+            else if (path == "/web/api/batch" && request.HttpMethod == "POST")
+            {
+                status = signedIn && request.Headers["X-CSRFToken"] == _csrfToken ? 200 : 403;
+                body = status == 200 ? BatchStatus() : "";
+            }
+            else if (path == "/web/signin/signout")
+            {
+                status = 303;
+                context.Response.RedirectLocation = "/web/signin";
+            }
+            else
+            {
+                status = 404;
+            }
+            context.Response.StatusCode = status;
+            byte[] bytes = Encoding.UTF8.GetBytes(body);
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        private string StatusValue(string path)
+        {
+            switch (path)
+            {
+                case "SystemUnit/ProductId": return Model;
+                case "SystemUnit/Software/Version": return Firmware;
+                case "Audio/Volume": return Volume.ToString();
+                case "Audio/Microphones/Mute": return Mute.ToString();
+                case "Video/Selfview": return Selfview.ToString();
+                case "RoomAnalytics/PeopleCount/Current": return PeopleCount.ToString();
+                default: return null;
+            }
+        }
+
+        /// <summary>
+        /// The batch status of the first call: its media channels and their figures
+        /// </summary>
+        private string BatchStatus()
+        {
+            var call = CallsSnapshot().FirstOrDefault();
+            if (call == null)
+            {
+                return "{\"MediaChannels\":[],\"CallDiagnostics\":[]}";
+            }
+            Func<string, string, string> video = (id, role) => string.Format(
+                "{{\"id\":\"{0}\",\"ChannelRole\":{{\"Value\":\"{1}\"}},\"Video\":{{\"FrameRate\":{{\"Value\":\"30\"}},\"Protocol\":{{\"Value\":\"H264\"}},\"ResolutionX\":{{\"Value\":\"1920\"}},\"ResolutionY\":{{\"Value\":\"1080\"}}}}}}", id, role);
+            Func<string, string, string> audio = (id, codec) => string.Format("{{\"id\":\"{0}\",\"Audio\":{{\"Protocol\":{{\"Value\":\"{1}\"}}}}}}", id, codec);
+            Func<string, StandInChannel, string> diag = (id, ch) => string.Format(
+                "{{\"id\":\"{0}\",\"Netstat\":[{{\"id\":\"1\",\"Jitter\":{{\"Value\":2}},\"ChannelRate\":{{\"Value\":{1}}},\"Packets\":{{\"Value\":{2}}},\"Loss\":{{\"Value\":{3}}}}}]}}",
+                id, ch.BitRate, ch.Packets, ch.Lost);
+            var idle = new StandInChannel { Codec = "H264", Packets = 0 };
+            var c = call.Channels;
+            return "{\"MediaChannels\":[{\"id\":\"" + call.Id + "\","
+                + "\"IncomingAudioChannel\":[" + audio("1", c["RxAudio"].Codec) + "],"
+                + "\"IncomingVideoChannel\":[" + video("2", "Main") + "," + video("3", "Presentation") + "],"
+                + "\"OutgoingAudioChannel\":[" + audio("4", c["TxAudio"].Codec) + "],"
+                + "\"OutgoingVideoChannel\":[" + video("5", "Main") + "," + video("6", "Presentation") + "]}],"
+                + "\"CallDiagnostics\":[{\"id\":\"" + call.Id + "\",\"Channels\":{"
+                + "\"IncomingAudioChannel\":[" + diag("1", c["RxAudio"]) + "],"
+                + "\"IncomingVideoChannel\":[" + diag("2", c["RxVideo"]) + "," + diag("3", idle) + "],"
+                + "\"OutgoingAudioChannel\":[" + diag("4", c["TxAudio"]) + "],"
+                + "\"OutgoingVideoChannel\":[" + diag("5", c["TxVideo"]) + "," + diag("6", idle) + "]}}]}";
+        }
+
+        #endregion
+
         public void Dispose()
         {
             _stopped = true;
+            if (_http != null)
+            {
+                _http.Close();
+            }
             _listener.Stop();
             lock (_clients)
             {
@@ -554,10 +706,16 @@ namespace Sellano.Stubs
                 Relay(int.Parse(args[1]));
                 return;
             }
-            int port = args.Length > 0 ? int.Parse(args[0]) : 50023;
-            string host = args.Length > 1 ? args[1] : "127.0.0.1";
-            var standIn = args.Length > 2 ? new CodecStandIn(host, port, args[2]) : new CodecStandIn(host, port);
+            int http = Array.IndexOf(args, "--http");
+            int positional = http < 0 ? args.Length : http;
+            int port = positional > 0 ? int.Parse(args[0]) : 50023;
+            string host = positional > 1 ? args[1] : "127.0.0.1";
+            var standIn = positional > 2 ? new CodecStandIn(host, port, args[2]) : new CodecStandIn(host, port);
             standIn.Start();
+            if (http > 0)
+            {
+                standIn.StartHttp(int.Parse(args[http + 1]), args[http + 2], args[http + 3]);
+            }
             Console.WriteLine("Codec stand-in '{0}' listening on {1}:{2}", standIn.Model, host, port);
             Thread.Sleep(Timeout.Infinite);
         }

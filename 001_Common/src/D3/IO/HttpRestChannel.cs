@@ -206,7 +206,7 @@ namespace Sellano.Codec.D3.IO
         {
             HttpStatusCode statusCode;
             string response = null;
-            string url = this.protocol + "://" + this._host + request;
+            string url = this.protocol + "://" + this._host + ":" + this._port + request;
 
             int i = 0;
             Exception preservedException = null;

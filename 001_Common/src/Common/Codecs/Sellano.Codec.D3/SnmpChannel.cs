@@ -123,8 +123,9 @@ namespace Sellano.Codec.D3
                 }
                 catch (SocketException e)
                 {
-                    logger.Error(e, "SNMP GET {0} on {1} failed.", oid, GetConnectionInfo());
-                    throw new TimeoutException(string.Format("SNMP request timed out: {0} on {1}", oid, GetConnectionInfo()), e);
+                    var timeout = new TimeoutException(string.Format("Read Timeout: SNMP GET {0} on {1}", oid, GetConnectionInfo()), e);
+                    logger.Error(timeout, timeout.Message);
+                    throw timeout;
                 }
                 return DecodeResponse(response, requestId);
             }
@@ -212,7 +213,7 @@ namespace Sellano.Codec.D3
             long value = e.Tag == 0x02 && e.Length > 0 && (data[e.Start] & 0x80) != 0 ? -1 : 0;
             for (int i = 0; i < e.Length; i++)
             {
-                value = (value << 8) | data[e.Start + i];
+                value = (value << 8) + data[e.Start + i];
             }
             return value;
         }

@@ -1,0 +1,73 @@
+using NLog;
+using NLog.Config;
+using NLog.Targets;
+using Sellano.Codec;
+using Sellano.Codec.D3;
+using Xunit;
+
+namespace Sellano.Tests
+{
+    /// <summary>
+    /// SNMP commands against the snmpd that stubs/snmp/start-snmpd starts on udp:127.0.0.1:1161
+    /// </summary>
+    public class SnmpTests : CodecTestBase
+    {
+        private string _community = "sellano-ro";
+        private bool _enabled = true;
+
+        public SnmpTests() : base("Sellano Room SNMP 5")
+        {
+        }
+
+        protected override CodecInfo Info()
+        {
+            var info = base.Info();
+            info.snmpParams = new SnmpParams { snmpEnabled = _enabled, version = "v2c", community = _community };
+            return info;
+        }
+
+        private object Send(string command)
+        {
+            var result = (object[])Interface<ICodecSnmpDataInterface>().SendSnmpCommand(command);
+            return result == null || result.Length == 0 ? null : result[0];
+        }
+
+        [Fact]
+        public void SendSnmpCommandResolvesNamesThroughTheOidDictionary()
+        {
+            Assert.Equal("codec-standin", Send("SystemName"));
+            Assert.Equal("Sellano Room SNMP 5 codec stand-in", Send("SystemDescription"));
+            Assert.Equal("av-team@example.test", Send("SystemContact"));
+        }
+
+        [Fact]
+        public void WrongCommunityGivesTheChannelsTimeout()
+        {
+            _community = "wrong";
+            var memory = new MemoryTarget("snmp") { Layout = "${message} ${exception:format=message}" };
+            var config = LogManager.Configuration ?? new LoggingConfiguration();
+            config.AddRule(LogLevel.Error, LogLevel.Fatal, memory, "Sellano.Codec.D3.SnmpChannel");
+            LogManager.Configuration = config;
+            try
+            {
+                Assert.Null(Send("SystemName"));
+                Assert.Contains(memory.Logs, l => l.Contains("Read Timeout: SNMP GET 1.3.6.1.2.1.1.5.0"));
+            }
+            finally
+            {
+                config.RemoveTarget(memory.Name);
+                LogManager.Configuration = config;
+            }
+        }
+
+        [Fact]
+        public void SnmpDisabledMakesNoChannelAndSkipsProbing()
+        {
+            _enabled = false;
+            Assert.False(((ID3CodecDriver)Driver).commandChannel.ContainsKey(XstCommandChannelProtocol.snmp));
+            Assert.Null(Interface<ICodecSnmpDataInterface>().SendSnmpCommand("SystemName"));
+            var info = Manager.QueryDevice(new CodecInfo { Host = "127.0.0.1", Protocol = Protocol.SNMP });
+            Assert.Null(info.Model);
+        }
+    }
+}
