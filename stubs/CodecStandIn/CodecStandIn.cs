@@ -5,6 +5,7 @@
 // Its HTTP side (StartHttp) is the codec's web interface: a REST path per status value and the web sign-in,
 // CSRF token, batch and sign-out calls, checking the user and password it was started with.
 // Start by hand: mono CodecStandIn.exe <port> [host] [model] [--http <port> <user> <password>]
+// (mono CodecStandIn.exe --amx <port> starts the AMX controller stand-in of AmxStandIn.cs instead).
 // With --stdio <port> it serves one session on its standard input and output (the SSH server's session command),
 // relaying it to the stand-in listening on 127.0.0.1:<port> so that all sessions share one codec state.
 using System;
@@ -106,16 +107,24 @@ namespace Sellano.Stubs
         /// </summary>
         public int AnswerDelay = 1500;
 
+        /// <summary>
+        /// The codec's SIP address, the alias other codecs find it by
+        /// </summary>
+        public string SipUri;
+
         public CodecStandIn(string host, int port, string model = "Sellano Room 55")
         {
             Model = model;
+            SipUri = "sellano@" + host;
             _listener = new TcpListener(IPAddress.Parse(host), port);
             Add(@"^xStatus SystemUnit$", (m, w) => new[]
             {
                 "*s SystemUnit ProductId: " + Model,
                 "*s SystemUnit Software Version: " + Firmware,
                 "*s SystemUnit Hardware Serial: " + Serial,
+                "*s SystemUnit SipUri: " + SipUri,
             });
+            Add(@"^traceroute (\S+)$", (m, w) => Traceroute(m.Groups[1].Value));
             Add(@"^xFeedback register$", (m, w) =>
             {
                 lock (_feedbackClients)
@@ -383,6 +392,19 @@ namespace Sellano.Stubs
                         _feedbackClients.Remove(client);
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Hop lines to an address: one hop to a loopback address, else two routers on the way
+        /// </summary>
+        private static IEnumerable<string> Traceroute(string target)
+        {
+            var hops = target.StartsWith("127.") ? new[] { target } : new[] { "192.0.2.1", "198.51.100.1", target };
+            yield return string.Format("traceroute to {0} ({0}), 30 hops max, 60 byte packets", target);
+            for (int i = 0; i < hops.Length; i++)
+            {
+                yield return string.Format(" {0}  {1}  {2:0.000} ms", i + 1, hops[i], 0.05 + i * 1.5);
             }
         }
 
@@ -701,6 +723,12 @@ namespace Sellano.Stubs
 
         public static void Main(string[] args)
         {
+            if (args.Length > 1 && args[0] == "--amx")
+            {
+                new AmxStandIn("127.0.0.1", int.Parse(args[1])).Start();
+                Console.WriteLine("AMX stand-in listening on 127.0.0.1:{0}", args[1]);
+                Thread.Sleep(Timeout.Infinite);
+            }
             if (args.Length > 1 && args[0] == "--stdio")
             {
                 Relay(int.Parse(args[1]));

@@ -202,7 +202,8 @@ namespace Sellano.Codec.D3
         }
         public void SendAvCommand(string srcId, EnumAvCommand command)
         {
-            logger.Trace("{0} started. Not implemented", LogHelper.LogMethod());
+            logger.Trace("{0} started. Parameters: srcId: ({1}), command: ({2})", LogHelper.LogMethod(), srcId, command);
+            AvControl.AvControllerFactory.Create(Parent.CodecInfo).Dispatch(srcId, command);
         }
     }
 }

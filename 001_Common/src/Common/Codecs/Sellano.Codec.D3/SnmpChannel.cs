@@ -224,7 +224,7 @@ namespace Sellano.Codec.D3
             long sub = 0;
             for (int i = e.Start + 1; i < e.Start + e.Length; i++)
             {
-                sub = (sub << 7) | (data[i] & 0x7F);
+                sub = (sub << 7) + (data[i] & 0x7F);
                 if ((data[i] & 0x80) == 0)
                 {
                     parts.Add(sub.ToString());
