@@ -46,7 +46,7 @@ namespace Sellano.Common
             //Parsing name of the file (Remove any slashes)
             var fileName = Path.GetFileName(url);
             fileName = fileName.Replace("//", "");
-            var saveFile = _initialFolder + "\\" + fileName;
+            var saveFile = _initialFolder + "//" + fileName;
 
             //Saving the cached file in Initial Folder :)
             File.WriteAllText(saveFile, data);
@@ -114,7 +114,7 @@ namespace Sellano.Common
         {
             try
             {
-                var filePath = _initialFolder + "\\cache.xml";
+                var filePath = _initialFolder + "//cache.xml";
 
                 var settings = new XmlWriterSettings
                 {
@@ -156,6 +156,8 @@ namespace Sellano.Common
             reader.Read();
 
             if (wasEmpty)
+                return;
+            if (reader.MoveToContent() == XmlNodeType.Element && reader.IsEmptyElement)
                 return;
 
             reader.ReadStartElement("cache");
