@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using NLog;
+using NLog.Config;
+using NLog.Targets;
 using Sellano.Codec;
 using Sellano.Stubs;
 using Xunit;
@@ -64,6 +68,30 @@ namespace Sellano.Tests
                 _driver.Dispose();
             }
             StandIn.Dispose();
+        }
+    }
+
+    public static class LogCapture
+    {
+        /// <summary>
+        /// Runs an action and returns the error lines (message and exception message) that a logger wrote meanwhile
+        /// </summary>
+        public static IList<string> Errors(string logger, Action action)
+        {
+            var memory = new MemoryTarget("capture") { Layout = "${message} ${exception:format=message}" };
+            var config = LogManager.Configuration ?? new LoggingConfiguration();
+            config.AddRule(LogLevel.Error, LogLevel.Fatal, memory, logger);
+            LogManager.Configuration = config;
+            try
+            {
+                action();
+                return memory.Logs;
+            }
+            finally
+            {
+                config.RemoveTarget(memory.Name);
+                LogManager.Configuration = config;
+            }
         }
     }
 }

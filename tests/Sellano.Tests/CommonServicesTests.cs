@@ -10,9 +10,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
-using NLog;
-using NLog.Config;
-using NLog.Targets;
 using Sellano.Common;
 using Sellano.Common.UI;
 using Xunit;
@@ -333,23 +330,12 @@ namespace Sellano.Tests
         [Fact]
         public void SqlConnectionFailureIsReportedWithPasswordHidden()
         {
-            var memory = new MemoryTarget("sql") { Layout = "${message}" };
-            var config = LogManager.Configuration ?? new LoggingConfiguration();
-            config.AddRule(LogLevel.Error, LogLevel.Fatal, memory, "Sellano.Common.Database.SqlUtil");
-            LogManager.Configuration = config;
-            try
-            {
-                Assert.Equal("127.0.0.1,1", Sellano.Common.Database.SqlUtil.ComposeServerUri("127.0.0.1", "1"));
-                Assert.False(Sellano.Common.Database.SqlUtil.TestConnection("127.0.0.1,1", "SuperAdmin", "sa", "hunter2"));
-                var line = Assert.Single(memory.Logs);
-                Assert.Contains("User ID=sa;Password='*****'", line);
-                Assert.DoesNotContain("hunter2", line);
-            }
-            finally
-            {
-                config.RemoveTarget(memory.Name);
-                LogManager.Configuration = config;
-            }
+            Assert.Equal("127.0.0.1,1", Sellano.Common.Database.SqlUtil.ComposeServerUri("127.0.0.1", "1"));
+            var errors = LogCapture.Errors("Sellano.Common.Database.SqlUtil",
+                () => Assert.False(Sellano.Common.Database.SqlUtil.TestConnection("127.0.0.1,1", "SuperAdmin", "sa", "hunter2")));
+            var line = Assert.Single(errors);
+            Assert.Contains("User ID=sa;Password='*****'", line);
+            Assert.DoesNotContain("hunter2", line);
         }
     }
 }

@@ -1,7 +1,4 @@
 using System.Linq;
-using NLog;
-using NLog.Config;
-using NLog.Targets;
 using Sellano.Codec;
 using Sellano.Codec.D3;
 using Xunit;
@@ -73,21 +70,10 @@ namespace Sellano.Tests
         {
             StartWeb();
             var monitor = Monitor();
-            var memory = new MemoryTarget("memory") { Layout = "${level} ${message}" };
-            var config = LogManager.Configuration ?? new LoggingConfiguration();
-            config.AddRule(LogLevel.Error, LogLevel.Fatal, memory, "Sellano.Codec.CiscoCEDataMonitorMessage");
-            LogManager.Configuration = config;
-            try
-            {
-                StandIn.WebPassword = "changed";
-                Assert.Null(monitor.RequestData(0, StandIn.IncomingCall("1234").Id));
-                Assert.Contains(memory.Logs, l => l.Contains("Response code Unauthorized"));
-            }
-            finally
-            {
-                config.RemoveTarget(memory.Name);
-                LogManager.Configuration = config;
-            }
+            StandIn.WebPassword = "changed";
+            var errors = LogCapture.Errors("Sellano.Codec.CiscoCEDataMonitorMessage",
+                () => Assert.Null(monitor.RequestData(0, StandIn.IncomingCall("1234").Id)));
+            Assert.Contains(errors, l => l.Contains("Response code Unauthorized"));
         }
     }
 }

@@ -1,6 +1,3 @@
-using NLog;
-using NLog.Config;
-using NLog.Targets;
 using Sellano.Codec;
 using Sellano.Codec.D3;
 using Xunit;
@@ -44,20 +41,8 @@ namespace Sellano.Tests
         public void WrongCommunityGivesTheChannelsTimeout()
         {
             _community = "wrong";
-            var memory = new MemoryTarget("snmp") { Layout = "${message} ${exception:format=message}" };
-            var config = LogManager.Configuration ?? new LoggingConfiguration();
-            config.AddRule(LogLevel.Error, LogLevel.Fatal, memory, "Sellano.Codec.D3.SnmpChannel");
-            LogManager.Configuration = config;
-            try
-            {
-                Assert.Null(Send("SystemName"));
-                Assert.Contains(memory.Logs, l => l.Contains("Read Timeout: SNMP GET 1.3.6.1.2.1.1.5.0"));
-            }
-            finally
-            {
-                config.RemoveTarget(memory.Name);
-                LogManager.Configuration = config;
-            }
+            var errors = LogCapture.Errors("Sellano.Codec.D3.SnmpChannel", () => Assert.Null(Send("SystemName")));
+            Assert.Contains(errors, l => l.Contains("Read Timeout: SNMP GET 1.3.6.1.2.1.1.5.0"));
         }
 
         [Fact]
