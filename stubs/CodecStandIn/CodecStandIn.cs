@@ -195,7 +195,7 @@ namespace Sellano.Stubs
                 "*s Video Output Connector 1 Name: Monitor Role: First Connected: True",
                 "*s Video MainVideoSource: " + MainSource + " PresentationSource: " + PresentationSource,
             });
-            Add(@"^xConfiguration$", (m, w) => new[] { "*c Configuration SystemName: " + Model.Replace(' ', '-') + " SipUri: room@example.test H323Alias: room" });
+            Add(@"^xConfiguration$", (m, w) => new[] { "*c Configuration SystemName: " + Model.Replace(' ', '-') + " SipUri: " + SipUri + " H323Alias: " + SipUri.Split('@')[0] });
             Add(@"^xStatus Network Ethernet Speed$", (m, w) => new[] { "*s Network 1 Ethernet Speed: 1000full" });
             Add(@"^xStatus RoomAnalytics PeopleCount Current$", (m, w) => new[] { "*s RoomAnalytics PeopleCount Current: " + PeopleCount });
             Add(@"^xStatus Conference Presentation LocalInstance$", (m, w) => new[] { "*s Conference Presentation LocalInstance Active: " + (Presentation == "Sending") });
@@ -632,11 +632,7 @@ namespace Sellano.Stubs
             switch (path)
             {
                 case "SystemUnit/ProductId": return Model;
-                case "SystemUnit/Software/Version": return Firmware;
                 case "Audio/Volume": return Volume.ToString();
-                case "Audio/Microphones/Mute": return Mute.ToString();
-                case "Video/Selfview": return Selfview.ToString();
-                case "RoomAnalytics/PeopleCount/Current": return PeopleCount.ToString();
                 default: return null;
             }
         }

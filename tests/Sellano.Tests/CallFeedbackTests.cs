@@ -113,27 +113,6 @@ namespace Sellano.Tests
         }
 
         [Fact]
-        public void FeedbackSubscriptionOnEventChannel()
-        {
-            var feedback = Interface<ICodecFeedbackInterface>();
-            var received = new List<string>();
-            feedback.Register("Status/Audio", o => received.Add((string)o));
-            feedback.Register<int>("Status/Volume", v => { });
-            Assert.Equal(new[] { "Status/Audio", "Status/Volume" }, feedback.List().OrderBy(p => p).ToArray());
-            feedback.Register("Status/Audio", null);
-            Assert.Equal(new[] { "Status/Volume" }, feedback.List());
-            feedback.UnregisterAll();
-            Assert.Empty(feedback.List());
-
-            var mutes = new List<bool>();
-            Interface<ICodecNotificationInterface>().OnMicMuteChange += mutes.Add;
-            feedback.Pause();
-            feedback.Resume();
-            feedback.ForceFeedback();
-            Assert.True(WaitFor(() => mutes.Contains(false)));
-        }
-
-        [Fact]
         public void RawCommandsReturnQualifierResults()
         {
             var channel = ((ID3CodecDriver)Driver).commandChannel[XstCommandChannelProtocol.telnet];

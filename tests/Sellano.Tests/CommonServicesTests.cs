@@ -44,7 +44,9 @@ namespace Sellano.Tests
         [Fact]
         public void SettingsRoundTripWithEncryptedSecrets()
         {
-            Saved();
+            var saved = Saved();
+            Assert.Equal("operator", saved.ServerUsername);
+            saved.Save();
             var config = new R2Config(_file);
             Assert.True(config.HasFile());
             Assert.Equal("http://127.0.0.1:8081/vsmaster", config.ServerUrl);
@@ -89,6 +91,21 @@ namespace Sellano.Tests
                 Assert.Equal("127.0.0.1", Find<TextBox>(form, "textBoxProxyUrl").Text);
                 var save = Find<Button>(form, "buttonSave");
                 Assert.False(save.Enabled);
+
+                var proxyBox = Find<GroupBox>(form, "groupBoxProxyInfo");
+                Assert.True(Find<TextBox>(form, "textBoxProxyPort").Width >= 50);
+                Assert.True(proxyBox.Bottom <= form.Connection.ClientSize.Height);
+                foreach (var button in new[] { Find<Button>(form, "buttonVerify"), save })
+                {
+                    Assert.True(button.Top >= proxyBox.Bottom);
+                    Control hit = form;
+                    var centre = button.PointToScreen(new Point(button.Width / 2, button.Height / 2));
+                    for (Control child; (child = hit.GetChildAtPoint(hit.PointToClient(centre), GetChildAtPointSkip.Invisible)) != null; )
+                    {
+                        hit = child;
+                    }
+                    Assert.Same(button, hit);
+                }
 
                 var groupBox = Find<GroupBox>(form, "groupBoxAppServerInfo");
                 int width = groupBox.Width, left = save.Left;

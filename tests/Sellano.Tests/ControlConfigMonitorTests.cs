@@ -107,8 +107,10 @@ namespace Sellano.Tests
             config.SetVideoSourceConnector("2", "1");
             Assert.Equal(2, StandIn.MainSource);
 
+            StandIn.SipUri = "lobby@example.test";
             var json = config.QueryConfiguration(XstCommandChannelProtocol.telnet);
-            Assert.Equal("room@example.test", (string)json["SipUri"]);
+            Assert.Equal("lobby@example.test", (string)json["SipUri"]);
+            Assert.Equal("lobby", (string)json["H323Alias"]);
             Assert.Equal("1000full", config.GetNetworkDuplex(XstCommandChannelProtocol.telnet));
             Assert.Equal("none", config.GetRegistrationInfo().SIP);
         }
@@ -149,6 +151,16 @@ namespace Sellano.Tests
             var call = (Call)monitor.RequestData(0, int.Parse(callId));
             Assert.Equal(12, call.RxVideo.PacketsLost);
             Assert.Equal("G722", call.TxAudio.Codec);
+
+            Interface<ICodecCallInterface>().Dial("5678", null, null);
+            Assert.True(WaitFor(() => StandIn.CallsSnapshot().Count(c => c.Status == "Connected") == 2));
+            string secondId = StandIn.CallsSnapshot()[1].Id.ToString();
+            monitor.RequestData(0, int.Parse(secondId));
+            StandIn.CallsSnapshot()[0].Channels["RxAudio"].Lost = 21;
+            monitor.Clear(int.Parse(callId));
+            snapshot = (EndpointSnapshotCQR)monitor.RequestData();
+            Assert.Equal(new[] { callId, secondId }, snapshot.calls.Select(c => c.id).OrderBy(id => id));
+            Assert.Equal(21, snapshot.calls.Single(c => c.id == callId).RxAudio.PacketsLost);
 
             monitor.Clear(-1);
             StandIn.Received.Clear();

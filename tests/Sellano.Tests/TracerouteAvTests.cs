@@ -46,8 +46,14 @@ namespace Sellano.Tests
             {
                 amx.Start();
                 Driver.CodecInfo.AvControllerInfo = new AvControllerInfo { Type = "AMX", Host = "127.0.0.1", Port = 50024 };
-                Interface<ICodecControlInterface>().SendAvCommand("2", EnumAvCommand.AVCommandDocCamZoomInPress);
-                Assert.True(WaitFor(() => amx.Received.Contains("vcontrol.source<2>.zoom.in.press;")));
+                for (int i = 0; i < 5; i++)
+                {
+                    Interface<ICodecControlInterface>().SendAvCommand("2", EnumAvCommand.AVCommandDocCamZoomInPress);
+                    Interface<ICodecControlInterface>().SendAvCommand("2", EnumAvCommand.AVCommandDocCamZoomInRelease);
+                }
+                Assert.True(WaitFor(() => amx.Received.Count == 10));
+                Assert.Equal(Enumerable.Repeat(new[] { "vcontrol.source<2>.zoom.in.press;", "vcontrol.source<2>.zoom.in.release;" }, 5)
+                    .SelectMany(pair => pair), amx.Received);
             }
         }
     }

@@ -57,7 +57,7 @@ namespace Sellano.Common
 
         public void Save()
         {
-            _cfg.Save();
+            _cfg.Save(ConfigurationSaveMode.Full);
         }
 
         public void ApplyProxySettings()

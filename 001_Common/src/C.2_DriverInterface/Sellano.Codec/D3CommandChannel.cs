@@ -405,7 +405,12 @@ public class D3CommandChannel : IDisposable, ID3CommandChannel
 
             if (_dmonCommand != null)
             {
-                object data = _dmonCommand.Execute(_commandCtx);
+                object data;
+                lock (this)
+                {
+                    _commandCtx.Args = new object[0];
+                    data = _dmonCommand.Execute(_commandCtx);
+                }
                 if (data != null)
                 {
                     rObject.AddRange((Object[])data);

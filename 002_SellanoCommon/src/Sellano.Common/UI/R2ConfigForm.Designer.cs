@@ -43,7 +43,7 @@ namespace Sellano.Common.UI
             this.TabControlMain.Location = new System.Drawing.Point(0, 0);
             this.TabControlMain.Name = "TabControlMain";
             this.TabControlMain.SelectedIndex = 0;
-            this.TabControlMain.Size = new System.Drawing.Size(412, 463);
+            this.TabControlMain.Size = new System.Drawing.Size(412, 489);
             this.TabControlMain.TabIndex = 1000;
             this.TabControlMain.TabStop = false;
             // 
@@ -53,23 +53,24 @@ namespace Sellano.Common.UI
             this.tabPageAppServer.Location = new System.Drawing.Point(4, 22);
             this.tabPageAppServer.Name = "tabPageAppServer";
             this.tabPageAppServer.Padding = new System.Windows.Forms.Padding(3);
-            this.tabPageAppServer.Size = new System.Drawing.Size(404, 437);
+            this.tabPageAppServer.Size = new System.Drawing.Size(404, 463);
             this.tabPageAppServer.TabIndex = 999;
             this.tabPageAppServer.Text = "Application Server";
             this.tabPageAppServer.UseVisualStyleBackColor = true;
             // 
             // ServerConnectionControl
             // 
-            this.ServerConnectionControl.Location = new System.Drawing.Point(0, 0);
+            this.ServerConnectionControl.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.ServerConnectionControl.Location = new System.Drawing.Point(3, 3);
             this.ServerConnectionControl.Name = "ServerConnectionControl";
-            this.ServerConnectionControl.Size = new System.Drawing.Size(400, 433);
+            this.ServerConnectionControl.Size = new System.Drawing.Size(398, 457);
             this.ServerConnectionControl.TabIndex = 1;
             // 
             // R2ConfigForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(412, 463);
+            this.ClientSize = new System.Drawing.Size(412, 489);
             this.Controls.Add(this.TabControlMain);
             this.Name = "R2ConfigForm";
             this.Text = "R2ConfigForm";

@@ -28,6 +28,8 @@ namespace Sellano.Codec.D3
 
         private CameraDirection _direction;
 
+        private AvControl.IAvCommandDispatcher _avController;
+
         public void CameraMove(string cameraId, CameraDirection direction)
         {
             logger.Debug("CameraMove({0}, {1}). {2}", cameraId, direction.ToString(), LogHelper.LogLine());
@@ -203,7 +205,11 @@ namespace Sellano.Codec.D3
         public void SendAvCommand(string srcId, EnumAvCommand command)
         {
             logger.Trace("{0} started. Parameters: srcId: ({1}), command: ({2})", LogHelper.LogMethod(), srcId, command);
-            AvControl.AvControllerFactory.Create(Parent.CodecInfo).Dispatch(srcId, command);
+            if (_avController == null)
+            {
+                _avController = AvControl.AvControllerFactory.Create(Parent.CodecInfo);
+            }
+            _avController.Dispatch(srcId, command);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Sellano.Common;
 using Sellano.Common.Net;
 
@@ -11,6 +12,8 @@ namespace Sellano.Codec.AvControl
     {
         private readonly AvControllerInfo _info;
         public int ReadTimeout = 2000;
+        private readonly object _sendingLock = new object();
+        private Task _sending = Task.FromResult(0);
 
         public AmxAvController(AvControllerInfo info)
         {
@@ -21,8 +24,11 @@ namespace Sellano.Codec.AvControl
         public override void SendCommand(string cmd)
         {
             logger.Trace("{0} started. Parameters: cmd: ({1})", LogHelper.LogMethod(), cmd);
-            var t = new Thread(() => { BackgroundSend(cmd); }) {IsBackground = true};
-            t.Start();
+            // one command after the other, in the order they were sent
+            lock (_sendingLock)
+            {
+                _sending = _sending.ContinueWith(t => { BackgroundSend(cmd); }, TaskScheduler.Default);
+            }
         }
 
 
