@@ -45,6 +45,7 @@ namespace Sellano.Tests
             using (var amx = new AmxStandIn("127.0.0.1", 50024))
             {
                 amx.Start();
+                Interface<ICodecControlInterface>().SendAvCommand("1", EnumAvCommand.AVCommandOn);
                 Driver.CodecInfo.AvControllerInfo = new AvControllerInfo { Type = "AMX", Host = "127.0.0.1", Port = 50024 };
                 for (int i = 0; i < 5; i++)
                 {

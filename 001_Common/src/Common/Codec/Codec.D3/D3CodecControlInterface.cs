@@ -30,6 +30,8 @@ namespace Sellano.Codec.D3
 
         private AvControl.IAvCommandDispatcher _avController;
 
+        private AvControllerInfo _avControllerInfo;
+
         public void CameraMove(string cameraId, CameraDirection direction)
         {
             logger.Debug("CameraMove({0}, {1}). {2}", cameraId, direction.ToString(), LogHelper.LogLine());
@@ -205,8 +207,9 @@ namespace Sellano.Codec.D3
         public void SendAvCommand(string srcId, EnumAvCommand command)
         {
             logger.Trace("{0} started. Parameters: srcId: ({1}), command: ({2})", LogHelper.LogMethod(), srcId, command);
-            if (_avController == null)
+            if (_avController == null || _avControllerInfo != Parent.CodecInfo.AvControllerInfo)
             {
+                _avControllerInfo = Parent.CodecInfo.AvControllerInfo;
                 _avController = AvControl.AvControllerFactory.Create(Parent.CodecInfo);
             }
             _avController.Dispatch(srcId, command);
