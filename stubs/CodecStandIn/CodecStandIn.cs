@@ -655,16 +655,18 @@ namespace Sellano.Stubs
                 id, ch.BitRate, ch.Packets, ch.Lost);
             var idle = new StandInChannel { Codec = "H264", Packets = 0 };
             var c = call.Channels;
+            // a call has presentation channels only while a presentation is shared
+            bool sharing = Presentation == "Sending";
             return "{\"MediaChannels\":[{\"id\":\"" + call.Id + "\","
                 + "\"IncomingAudioChannel\":[" + audio("1", c["RxAudio"].Codec) + "],"
-                + "\"IncomingVideoChannel\":[" + video("2", "Main") + "," + video("3", "Presentation") + "],"
+                + "\"IncomingVideoChannel\":[" + video("2", "Main") + (sharing ? "," + video("3", "Presentation") : "") + "],"
                 + "\"OutgoingAudioChannel\":[" + audio("4", c["TxAudio"].Codec) + "],"
-                + "\"OutgoingVideoChannel\":[" + video("5", "Main") + "," + video("6", "Presentation") + "]}],"
+                + "\"OutgoingVideoChannel\":[" + video("5", "Main") + (sharing ? "," + video("6", "Presentation") : "") + "]}],"
                 + "\"CallDiagnostics\":[{\"id\":\"" + call.Id + "\",\"Channels\":{"
                 + "\"IncomingAudioChannel\":[" + diag("1", c["RxAudio"]) + "],"
-                + "\"IncomingVideoChannel\":[" + diag("2", c["RxVideo"]) + "," + diag("3", idle) + "],"
+                + "\"IncomingVideoChannel\":[" + diag("2", c["RxVideo"]) + (sharing ? "," + diag("3", idle) : "") + "],"
                 + "\"OutgoingAudioChannel\":[" + diag("4", c["TxAudio"]) + "],"
-                + "\"OutgoingVideoChannel\":[" + diag("5", c["TxVideo"]) + "," + diag("6", idle) + "]}}]}";
+                + "\"OutgoingVideoChannel\":[" + diag("5", c["TxVideo"]) + (sharing ? "," + diag("6", idle) : "") + "]}}]}";
         }
 
         #endregion

@@ -110,6 +110,25 @@ namespace Sellano.Tests
             callLists.Clear();
             notifications.ResetEndpointCallsState();
             Assert.True(WaitFor(() => callLists.Any(l => l.Count == 1 && l[0].RemoteNumberStr == "1234")));
+
+            // the codec closes the connection, comes back, and closes it again: each loss is notified
+            var channel = ((ID3CodecDriver)Driver).commandChannel[XstCommandChannelProtocol.telnet];
+            var lost = new List<object>();
+            ((DriverBase)Driver).OnNotification += (s, e) => { if (e.Type == NotificationType.ConnectionLost) { lock (lost) { lost.Add(s); } } };
+            StandIn.Dispose();
+            Assert.True(WaitFor(() => { lock (lost) { return lost.Contains(channel); } }));
+            using (var back = new CodecStandIn("127.0.0.1", Port, "Sellano Room 55"))
+            {
+                back.Start();
+                System.Threading.Thread.Sleep(2100);
+                channel.ExecCommand("Ping");
+                lock (lost)
+                {
+                    lost.Clear();
+                }
+                back.Dispose();
+                Assert.True(WaitFor(() => { lock (lost) { return lost.Contains(channel); } }));
+            }
         }
 
         [Fact]

@@ -133,6 +133,25 @@ namespace Sellano.Tests
                 Assert.False(form.Visible);
                 Assert.Equal("admin", new R2Config(_file).ServerUsername);
             }
+
+            // a scaled-up button keeps its aspect ratio
+            using (var panel = new Panel { Size = new Size(200, 100) })
+            {
+                var button = new iButton { Bounds = new Rectangle(10, 10, 40, 20) };
+                panel.Controls.Add(button);
+                var controller = new ResizeController(panel);
+                controller.RegisterControlForResize(button, ResizeBehaviorType.ScaleUp);
+                panel.Size = new Size(400, 100);
+                controller.OnResize();
+                Assert.Equal(new Size(80, 40), button.Size);
+            }
+        }
+
+        /// <summary>
+        /// The button type whose height ResizeController scales with its width
+        /// </summary>
+        private class iButton : Button
+        {
         }
     }
 
@@ -219,6 +238,7 @@ namespace Sellano.Tests
             {
                 var http = new HttpUtil();
                 Assert.Equal("posted user=a", http.PostUrlIntoString(server.Url + "login", "user=a"));
+                Assert.Equal("posted user=Zoë", http.PostUrlIntoString(server.Url + "login", "user=Zoë"));
                 Assert.Equal("session abc", http.GetUrlIntoString(server.Url + "whoami"));
                 var stream = new MemoryStream();
                 http.GetUrl(server.Url + "whoami", stream);
@@ -241,6 +261,7 @@ namespace Sellano.Tests
                 Assert.Equal(new Size(3, 2), ImageUtil.ParseImageString(file).Size);
                 File.Delete(file);
                 Assert.Null(ImageUtil.ParseImageString(server.Url + "missing.png"));
+                Assert.Equal(new Size(3, 2), ImageUtil.ParseImageString("Sellano.Tests.pixel.png").Size);
             }
         }
 
@@ -285,6 +306,12 @@ namespace Sellano.Tests
             Assert.Equal("<html>cached page</html>", reopened.GetFile(url));
             Assert.True(File.Exists(Path.Combine(folder, "page.html")));
 
+            string other = "http://127.0.0.1:50082/other/page.html";
+            reopened.AddFile(other, "<html>other page</html>");
+            Assert.Equal("<html>cached page</html>", reopened.GetFile(url));
+            reopened.RemoveFile(other);
+            Assert.Equal("<html>cached page</html>", reopened.GetFile(url));
+
             string dead = "http://127.0.0.1:50081/gone.html";
             Assert.Null(reopened.GetFile(dead));
             Assert.Throws<WebException>(() => HttpUtil.GetIntoString(dead));
@@ -300,6 +327,16 @@ namespace Sellano.Tests
             var nav = XPathUtil.Load("<r xmlns='urn:x'><n>7</n><d>2.5</d><b>true</b><i><v>a</v></i><i><v>b</v></i></r>");
             Assert.Equal(7, XPathUtil.GetInt(nav, "/r/n"));
             Assert.Equal(2.5, XPathUtil.GetDouble(nav, "/r/d"));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(2.5, XPathUtil.GetDouble(nav, "/r/d"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.True(XPathUtil.GetBool(nav, "/r/b"));
             Assert.Null(XPathUtil.GetString(nav, "/r/missing"));
             Assert.Equal(new[] { "a", "b" }, XPathUtil.GetChildNodeValues(nav, "/r/i", "v"));
@@ -353,6 +390,13 @@ namespace Sellano.Tests
             var line = Assert.Single(errors);
             Assert.Contains("User ID=sa;Password='*****'", line);
             Assert.DoesNotContain("hunter2", line);
+
+            errors = LogCapture.Errors("Sellano.Common.Database.SqlUtil",
+                () => Assert.False(Sellano.Common.Database.SqlUtil.TestConnection("127.0.0.1,1", "SuperAdmin", "sa;Encrypt=true", "it's")));
+            line = Assert.Single(errors);
+            Assert.Contains("User ID=\"sa;Encrypt=true\";Password='*****'", line);
+            Assert.DoesNotContain("Format of the initialization string", line);
+            Assert.False(Sellano.Common.Database.SqlUtil.TestConnection("127.0.0.1,1", "SuperAdmin", null, null, true));
         }
     }
 }

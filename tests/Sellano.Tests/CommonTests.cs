@@ -43,6 +43,7 @@ namespace Sellano.Tests
         {
             Assert.Equal("CODEC-fallback-13", ExpressionUtil.Eval(Macros, "${name[u]}-${missing??'fallback'}-${rate[f.0]}"));
             Assert.Equal("2024-03-05 14:07", ExpressionUtil.Eval(Macros, "${when[d(yyyy-MM-dd HH:mm)]}"));
+            Assert.Equal("03/05/2024 14:07:00", ExpressionUtil.Eval(Macros, "${when[d(yyyy]}"));
         }
 
         [Fact]
@@ -50,6 +51,7 @@ namespace Sellano.Tests
         {
             Assert.Equal("a-yes-b", ExpressionUtil.Eval(Macros, "a-${v:if on}yes${v:else}no${v:endif}-b"));
             Assert.Equal("a-no-b", ExpressionUtil.Eval(Macros, "a-${v:if off}yes${v:else}no${v:endif}-b"));
+            Assert.Equal("plain", ExpressionUtil.Eval(Macros, "${v:x??'plain'}"));
         }
 
         [Fact]
@@ -69,6 +71,9 @@ namespace Sellano.Tests
             dataResolver.AddImmediate("codec", new System.Xml.XPath.XPathDocument(new StringReader("<status><model>SX80</model><calls>2</calls></status>")));
             var resolver = new SimpleResolver(dataResolver, Macros);
             Assert.Equal("SX80 has 2 calls", ExpressionUtil.Eval(resolver, "#{codec:model} has #{codec:'/status/calls'} calls"));
+
+            definition.DataSource = definition.DataSource.Concat(new[] { new XstDataSource { name = "none", location = "#{codec:'/status/none'}" } }).ToArray();
+            Assert.Equal("fallback", ExpressionUtil.Eval(resolver, "#{none:'/x'??'fallback'}"));
         }
     }
 
@@ -82,6 +87,12 @@ namespace Sellano.Tests
             Assert.Equal("secret pass", SymmetricEncrypt.Decrypt(cipher));
             var encrypted = new EncryptedString("secret pass", EncryptedString.Status.Plaintext);
             Assert.Equal("secret pass", new EncryptedString(encrypted.Ciphertext, EncryptedString.Status.Ciphertext).Plaintext);
+
+            string plain = Path.GetTempFileName(), decrypted = Path.GetTempFileName();
+            File.WriteAllText(plain, "not a ciphertext");
+            Assert.Throws<System.Security.Cryptography.CryptographicException>(() => SymmetricEncrypt.Decrypt(plain, decrypted));
+            File.Delete(plain);
+            File.Delete(decrypted);
         }
 
         [Fact]
@@ -106,6 +117,13 @@ namespace Sellano.Tests
             Assert.Equal(new DateTime(2024, 5, 2, 2, 30, 0), next);
             Assert.Equal(last.AddSeconds(600), ScheduleSpec.Parse("I600").Next(last, TimeZoneInfo.Local));
             Assert.Throws<Exception>(() => ScheduleSpec.Parse("2:30"));
+
+            // the last run and today on either side of a daylight saving change
+            var berlin = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin");
+            var before = Enumerable.Range(1, 12).Select(m => DateTime.Now.AddMonths(-m))
+                .First(d => berlin.GetUtcOffset(d) != berlin.GetUtcOffset(DateTime.Now));
+            var run = TimeZoneInfo.ConvertTime(ScheduleSpec.Parse("0300I86400").Next(before, berlin), berlin);
+            Assert.Equal(3, run.Hour);
         }
 
         [Fact]
@@ -127,6 +145,8 @@ namespace Sellano.Tests
             var back = StringDataUtil.DecomposeData(data);
             Assert.Equal("1;2", back["a"]);
             Assert.Equal("a=1;b=9;c=3;", StringDataUtil.MergeData("a=1;b=2;", "b=9;c=3;"));
+            Assert.Equal("ba=1;a=1;", StringDataUtil.MergeData("ba=1;", "a=1"));
+            Assert.Equal("ba=1;a=2;", StringDataUtil.MergeData("ba=1;a=1;", "a=2"));
         }
 
         [Fact]

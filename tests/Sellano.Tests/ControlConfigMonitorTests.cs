@@ -71,7 +71,9 @@ namespace Sellano.Tests
         {
             var directory = Interface<ICodecDirectoryInterface>();
             List<DirectoryEntry> fetched = null;
-            directory.Fetch(entries => fetched = entries);
+            int callbacks = 0;
+            directory.Fetch(entries => { fetched = entries; callbacks++; });
+            Assert.Equal(1, callbacks);
             Assert.Equal(new[] { "Alice 1001", "Bob 1002", "Carol 2001", "Reception 100" },
                 fetched.Select(e => e.Name + " " + e.Number).OrderBy(n => n));
             Assert.Contains("xCommand Phonebook Search FolderId: f2", StandIn.Received);

@@ -24,6 +24,9 @@ namespace Sellano.Tests
             Assert.NotNull(Interface<ICodecFeedbackInterface>());
             Assert.NotNull(Interface<ICodecBasicInterface>());
             Assert.Equal("SN0001", Driver.CodecInfo.SerialNumber);
+            ((DriverBase)Driver).RemoveBasicInterface();
+            ((DriverBase)Driver).RemoveBasicInterface();
+            Assert.Null(Interface<ICodecBasicInterface>());
         }
 
         [Fact]

@@ -35,6 +35,14 @@ namespace Sellano.Tests
             Assert.Equal("codec-standin", Send("SystemName"));
             Assert.Equal("Sellano Room SNMP 5 codec stand-in", Send("SystemDescription"));
             Assert.Equal("av-team@example.test", Send("SystemContact"));
+
+            // a ping command set while the snmp channel, which comes first, is made
+            Manager.SetDriverFactoryDefinition(SamplePackage.Replace("<Assert key=\"CameraCount\" value=\"2\" />",
+                "<Assert key=\"CameraCount\" value=\"2\" /><Assert key=\"PingCommand\" value=\"xCommand Ping\" />"));
+            using (var driver = (ID3CodecDriver)Manager.LoadAndInitDriver(Info()))
+            {
+                Assert.Equal("xCommand Ping", driver.commandChannel[XstCommandChannelProtocol.telnet].PingCommand);
+            }
         }
 
         [Fact]

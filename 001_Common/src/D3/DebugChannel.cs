@@ -294,7 +294,7 @@ namespace Sellano.Codec.D3
                 now = DateTime.Now;
             } while (now.CompareTo(maxReadUntil) < 0);
 
-            if (DateTime.Now >= maxReadUntil)
+            if (!found && DateTime.Now >= maxReadUntil)
             {
                 throw new Exception("Read Timeout");
             }
@@ -531,10 +531,11 @@ namespace Sellano.Codec.D3
             Encoding encode = Encoding.UTF8;
             Byte[] bytes = encode.GetBytes(debugResponse.ToCharArray());
 
-            System.Buffer.BlockCopy(bytes, 0, readBuffer, 0, bytes.Length);
+            // what does not fit into the read buffer is left for the next read
+            int byteCount = Math.Min(bytes.Length, readBuffer.Length);
+            System.Buffer.BlockCopy(bytes, 0, readBuffer, 0, byteCount);
 
-            int byteCount = bytes.Length;
-            debugResponse = "";
+            debugResponse = encode.GetString(bytes, byteCount, bytes.Length - byteCount);
             return byteCount;
         }
 

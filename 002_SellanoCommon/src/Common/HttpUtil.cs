@@ -114,7 +114,7 @@ namespace Sellano.Common
             // Write the POST data
             if (method.Equals(MethodPost) && !string.IsNullOrEmpty(data))
             {
-                ASCIIEncoding encoding = new ASCIIEncoding();
+                UTF8Encoding encoding = new UTF8Encoding();
                 byte[] bytes = encoding.GetBytes(data);
                 webReq.ContentLength = bytes.Length;
                 webReq.ContentType = "text/html";

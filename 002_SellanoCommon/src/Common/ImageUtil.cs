@@ -29,7 +29,10 @@ namespace Sellano.Common
                 {
                     return null;
                 }
-                Image image = Image.FromStream(stream);
+                // GDI+ reads the image's stream for as long as the image lives: keep a copy that stays open
+                var imageStream = new MemoryStream();
+                stream.CopyTo(imageStream);
+                Image image = Image.FromStream(imageStream);
                 image.Tag = resourcePath;
                 return image;
             }
@@ -61,7 +64,10 @@ namespace Sellano.Common
                         Stream stream = response.GetResponseStream();
                         if (stream != null)
                         {
-                            return Image.FromStream(stream);
+                            // the response stream closes with the response, but GDI+ reads it for as long as the image lives
+                            var imageStream = new MemoryStream();
+                            stream.CopyTo(imageStream);
+                            return Image.FromStream(imageStream);
                         }
                     }
                     throw new Exception("Error(" + response.StatusCode + "): unable to load " + url);
@@ -97,7 +103,8 @@ namespace Sellano.Common
             {
                 try
                 {
-                    picture = LoadImageResource(imageString);
+                    // a resource of the application that called ParseImageString
+                    picture = LoadImage(Assembly.GetCallingAssembly(), imageString);
                 }
                 catch (Exception)
                 {

@@ -348,7 +348,7 @@ namespace Sellano.Common.Expression
             {
                 expressionBuilder += expression.Substring(start);
             }
-            if (expressionBuilder.Contains(vExprPrefix))
+            if (expressionBuilder.Contains(vIf))
             {
                 expressionBuilder = EvalVMacros(depth + 1, resolver, expressionBuilder, ignoreNotFoundError);
             }

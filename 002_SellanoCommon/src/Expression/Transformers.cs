@@ -39,7 +39,7 @@ namespace Sellano.Common.Expression
         public static string Tranform(string transform, string value)
         {
             string t = transform.Trim();
-            if (t.StartsWith("d("))
+            if (t.StartsWith("d(") && t.EndsWith(")"))
             {
                 return DateTimeTransformer.Tranform(t, DateTime.Parse(value, CultureInfo.InvariantCulture));
             }

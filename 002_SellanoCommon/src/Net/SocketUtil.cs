@@ -10,7 +10,15 @@ namespace Sellano.Common.Net
         public static Socket ConnectSocket(string host, int port)
         {
             var client = new TcpClient();
-            client.Connect(host, port);
+            try
+            {
+                client.Connect(host, port);
+            }
+            catch
+            {
+                client.Close();
+                throw;
+            }
             return client.Client;
         }
     }

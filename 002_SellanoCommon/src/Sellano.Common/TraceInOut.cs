@@ -16,10 +16,13 @@ namespace Sellano.Common
         {
             var st = new StackTracePoint(2, true);
             var item = new Tuple<StackTracePoint, StackTracePoint>(st, null);
-            if (threadStackTrace.ContainsKey(id) == false)
+            lock (threadStackTrace)
             {
-                threadStackTrace.Add(id, item);
-                return;
+                if (threadStackTrace.ContainsKey(id) == false)
+                {
+                    threadStackTrace.Add(id, item);
+                    return;
+                }
             }
 
             throw new Exception("Duplicate enter.\n" + st);
@@ -29,10 +32,13 @@ namespace Sellano.Common
         {
             var stLeave = new StackTracePoint(2, true);
             Tuple<StackTracePoint, StackTracePoint> item;
-            if (threadStackTrace.TryGetValue(id, out item))
+            lock (threadStackTrace)
             {
-                threadStackTrace[id] = new Tuple<StackTracePoint, StackTracePoint>(item.Item1, stLeave);
-                return;
+                if (threadStackTrace.TryGetValue(id, out item))
+                {
+                    threadStackTrace[id] = new Tuple<StackTracePoint, StackTracePoint>(item.Item1, stLeave);
+                    return;
+                }
             }
 
             throw new Exception("Leave without enter.\n" + stLeave);

@@ -46,6 +46,12 @@ namespace Sellano.Common
             //Parsing name of the file (Remove any slashes)
             var fileName = Path.GetFileName(url);
             fileName = fileName.Replace("//", "");
+            //A url keeps its file; a name that is empty or another url's gets a unique prefix
+            string indexedName;
+            if (_indexDict.TryGetValue(url, out indexedName))
+                fileName = indexedName;
+            else if (fileName.Length == 0 || _indexDict.Values.Contains(fileName))
+                fileName = Guid.NewGuid().ToString("N") + fileName;
             var saveFile = _initialFolder + "//" + fileName;
 
             //Saving the cached file in Initial Folder :)

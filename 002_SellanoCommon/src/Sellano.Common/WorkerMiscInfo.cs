@@ -95,7 +95,7 @@ namespace Sellano.Common
             var hostName = Dns.GetHostName();
 
             domainName = "." + domainName;
-            if (!hostName.EndsWith(domainName))  // if hostname does not already include domain name
+            if (domainName != "." && !hostName.EndsWith(domainName))  // if there is a domain name and hostname does not already include it
                 hostName += domainName;          // add the domain name part
 
             return hostName;                     //   return the fully qualified name

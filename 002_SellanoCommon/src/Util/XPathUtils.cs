@@ -40,7 +40,7 @@ namespace Sellano.Common
 		{
 			string i = GetString(start, path);
 			if (i == null) return null;
-			return double.Parse(i);
+			return double.Parse(i, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public static bool GetBool(XPathNavigator start, string path)
@@ -61,7 +61,7 @@ namespace Sellano.Common
         public static string GetLastChildElement(XPathNavigator navigator, string query, string innerNode)
         {
             var nodes = GetChildNodeValues(navigator, query, innerNode);
-            return nodes.Last();
+            return nodes.LastOrDefault();
         }
 
         public static List<string> GetChildNodeValues(XPathNavigator navigator, string query, string innerNode)

@@ -117,7 +117,6 @@ public class D3CommandChannel : IDisposable, ID3CommandChannel
             }
 
             _lastInitAttempt = DateTime.Now;
-            _good = true;
             
             // Invoke the 'Init' command first
 
@@ -180,6 +179,9 @@ public class D3CommandChannel : IDisposable, ID3CommandChannel
                 throw new Exception(string.Format("Command channel init failed: {0}", exception1.Message));
             }
 
+            // good only once the channel and its init commands have succeeded
+            _good = true;
+
             Thread.Sleep(200);
             _commandCtx._ioChannel.ioFlush();
 
@@ -202,7 +204,7 @@ public class D3CommandChannel : IDisposable, ID3CommandChannel
             // Reference to the codec for errors.
             _commandCtx._ioChannel.ChannelId = _codecInfo.EndpointId;
 
-            _commandCtx._ioChannel.EndOfDataMarkers.AddRange(_endOfData);
+            _commandCtx._ioChannel.EndOfDataMarkers.AddRange(_endOfData.FindAll(m => !_commandCtx._ioChannel.EndOfDataMarkers.Contains(m)));
 
             // Installation of per channel listeners
             XstCommandChannel channel = _codecDef.CommandChannel.Single(c => c.protocol == _connectionProtocol);
@@ -331,6 +333,7 @@ public class D3CommandChannel : IDisposable, ID3CommandChannel
             {
                 _driver.Notify(this, "Connection established", NotificationType.ConnectionEstablished, false);
                 bNotifiedOfConnection = true;
+                bNotifiedOfConnectionLost = false;
                 ClearNetworkErrorCounters();
             }
         }
@@ -439,14 +442,16 @@ public class D3CommandChannel : IDisposable, ID3CommandChannel
             List<Object> rObject = new List<Object>();
             if (_dmonCommand != null)
             {
-                _commandCtx.Args = args;
-                _commandCtx.lastObject = null;
-
                 object result = null;
                 int originalTimeoutCount = _dataMonitorTimeoutCount;
                 try
                 {
-                    result = _dmonCommand.Execute(_commandCtx, false);
+                    lock (this)
+                    {
+                        _commandCtx.Args = args;
+                        _commandCtx.lastObject = null;
+                        result = _dmonCommand.Execute(_commandCtx, false);
+                    }
                     if (result != null)
                     {
                         rObject.AddRange((Object[])result);

@@ -150,13 +150,14 @@ namespace Sellano.Codec.D3
                     {
                         // This can be interrupted with an Exception
                         result = msg.Execute(ctx, bHandleException);
-                    }
-                    // Take all Objects that came from commands that
-                    // returned an array and make it one array.
-                    Object[] oArray = (Object[])result;
-                    if (oArray != null && oArray.Length > 0)
-                    {
-                        multiResult.AddRange(oArray);
+
+                        // Take all Objects that came from commands that
+                        // returned an array and make it one array.
+                        Object[] oArray = result as Object[];
+                        if (oArray != null && oArray.Length > 0)
+                        {
+                            multiResult.AddRange(oArray);
+                        }
                     }
                 }
             }

@@ -30,10 +30,11 @@ namespace Sellano.Codec.D3
 
                 foreach (string op in operatorList)
                 {
-                    string[] sais = lcondition.Split(op.ToCharArray());
-                    if (sais.Length == 3)
+                    // split on the whole operator, so that '=' or '!' in a value stay in it
+                    string[] sais = lcondition.Split(new[] { op }, StringSplitOptions.None);
+                    if (sais.Length == 2)
                     {
-                        bool result = D3Condition.Compare(op, sais[0], sais[2]);
+                        bool result = D3Condition.Compare(op, sais[0].Trim(), sais[1].Trim());
                         logger.Trace("EvaluateCondition: {0}, result: {1}", lcondition, result);
                         return result;
                     }

@@ -333,9 +333,9 @@ namespace Sellano.Codec.D3
             catch (Exception ex)
             {
                 logger.Error(ex, string.Format("Telnet write failed ({0}): {1}.", channelDescription, ex.Message));
+                this._good = false;
                 if (OnError != null)
                 {
-                    this._good = false;
                     OnError(this, EventArgs.Empty);
                 }
             }
@@ -368,6 +368,10 @@ namespace Sellano.Codec.D3
                 {
                     string s = _reader.ReadLine();
 
+                    // end of stream: the remote side closed the connection
+                    if (s == null)
+                        throw new IOException("Connection closed by the remote side.");
+
                     if (string.IsNullOrEmpty(s))
                         continue;
 
@@ -393,6 +397,7 @@ namespace Sellano.Codec.D3
             catch (Exception ex)
             {
                 exceptionThrown = true;
+                this._good = false;
                 logger.Error(ex, string.Format("{0} telnet read thread terminated due to exception.", this.ChannelDescription));
             }
             finally
@@ -501,7 +506,7 @@ namespace Sellano.Codec.D3
                     logger.Debug("({0}) Error response for command: {1} \nResponse: {2}",
                         channelDescription, cmd, response);
                 }
-                byte[] ba = System.Text.Encoding.ASCII.GetBytes(response.ToCharArray());
+                byte[] ba = System.Text.Encoding.UTF8.GetBytes(response.ToCharArray());
                 MemoryStream ms = new MemoryStream(ba);
 
                 StreamReader sr = new StreamReader(ms);
@@ -524,9 +529,10 @@ namespace Sellano.Codec.D3
         {
             logger.Trace("TelnetChannel ({0}) ioFlush",
                     channelDescription);
+            // the read thread owns the reader: drop the response text that it has gathered
             lock (this.readLock)
             {
-                this._reader.DiscardBufferedData();
+                this._response = new StringBuilder();
             }
         }
 

@@ -171,7 +171,7 @@ namespace Sellano.Codec.D3
             logger.Trace("Codec series {0} started.", LogHelper.LogMethod());
             this.Parent = parent;
 
-            foreach (XstCodec codec in this.Codec)
+            foreach (XstCodec codec in this.Codec ?? new XstCodec[0])
             {
                 codec.PostConstruct(this);
             }

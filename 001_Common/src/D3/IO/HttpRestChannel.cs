@@ -125,9 +125,8 @@ namespace Sellano.Codec.D3.IO
             lock (_httpRequestLock)
             {
                 _lastResponse = this.makeRequest(cmd);    
+                return _lastResponse;
             }
-            
-            return _lastResponse;
         }
 
         public void RegisterFeedbackSplit(string splitStr)
@@ -193,7 +192,7 @@ namespace Sellano.Codec.D3.IO
             if (reqType == METHOD_GET) {
                 response = this.makeGetRequest(elements[1]);
             } else if (reqType == METHOD_POST) {
-                response = this.makePostRequest(elements[1], elements[2]);
+                response = this.makePostRequest(elements[1], elements.Length > 2 ? elements[2] : null);
             } else {
                 throw new ArgumentException("HTTP verb " + elements[0] + " is not supported");
             }

@@ -290,6 +290,8 @@ namespace Sellano.Codec.D3
                                 MergeWith(mergedCC.Value[i], mergedCC.Value[i + 1]);
                             }
                         }
+                        // one merged channel per protocol; a channel that only the secondary has is copied in
+                        field.GetSetMethod().Invoke(primary, new object[] { merged.Values.Select(cc => primaryCC.Contains(cc[0]) ? cc[0] : DeepClone(cc[0])).ToArray() });
                     }
                     else if ( primaryValue is string[] && field.Name == "Capability")
                     {
@@ -373,7 +375,7 @@ namespace Sellano.Codec.D3
                     }
                     catch
                     {
-                        exist = false;
+                        // a primary element without the key matches nothing; an earlier match stands
                     }
                 }
                 if (!exist)
@@ -413,7 +415,7 @@ namespace Sellano.Codec.D3
                     }
                     catch
                     {
-                        exist = false;
+                        // a primary element without the key matches nothing; an earlier match stands
                     }
                 }
                 if (!exist)

@@ -118,7 +118,7 @@ namespace Sellano.Codec
                     }
 
                     //Rx Video (Presentation)
-                    var rxVideoPresentation = callQualityData.MediaChannels.FirstOrDefault().IncomingVideoChannel.FirstOrDefault(ch => ch.ChannelRole.Value == "Presentation").Video;
+                    var rxVideoPresentation = callQualityData.MediaChannels.FirstOrDefault().IncomingVideoChannel.FirstOrDefault(ch => ch.ChannelRole.Value == "Presentation")?.Video;
                     if (rxVideoPresentation != null)
                     {
                         call.RxPresentation.ResolutionX = rxVideoPresentation.ResolutionX.Value;
@@ -126,8 +126,8 @@ namespace Sellano.Codec
                         call.RxPresentation.FrameRate = rxVideoPresentation.FrameRate.Value;
                         call.RxPresentation.Codec = rxVideoPresentation.Protocol.Value;                       
                     }
-                    var rxVideoPresentationId = callQualityData.MediaChannels.FirstOrDefault().IncomingVideoChannel.FirstOrDefault(ch => ch.ChannelRole.Value == "Presentation").id;
-                    var rxVideoPresentationDiag = callQualityData.CallDiagnostics.FirstOrDefault(cd => cd.id == dataCallId).Channels.IncomingVideoChannel.FirstOrDefault(ch => ch.id == rxVideoPresentationId).Netstat.FirstOrDefault();
+                    var rxVideoPresentationId = callQualityData.MediaChannels.FirstOrDefault().IncomingVideoChannel.FirstOrDefault(ch => ch.ChannelRole.Value == "Presentation")?.id;
+                    var rxVideoPresentationDiag = callQualityData.CallDiagnostics.FirstOrDefault(cd => cd.id == dataCallId).Channels.IncomingVideoChannel.FirstOrDefault(ch => ch.id == rxVideoPresentationId)?.Netstat.FirstOrDefault();
                     if (rxVideoPresentationDiag != null)
                     {
                         call.RxPresentation.BitRate = rxVideoPresentationDiag.ChannelRate.Value;
@@ -161,7 +161,7 @@ namespace Sellano.Codec
                     }
                     
                     //Tx Video (Presentation)
-                    var txVideoPresentation = callQualityData.MediaChannels.FirstOrDefault().OutgoingVideoChannel.FirstOrDefault(ch => ch.ChannelRole.Value == "Presentation").Video;
+                    var txVideoPresentation = callQualityData.MediaChannels.FirstOrDefault().OutgoingVideoChannel.FirstOrDefault(ch => ch.ChannelRole.Value == "Presentation")?.Video;
                     if (txVideoPresentation != null)
                     {
                         call.TxPresentation.ResolutionX = txVideoPresentation.ResolutionX.Value;
@@ -170,8 +170,8 @@ namespace Sellano.Codec
                         call.TxPresentation.Codec = txVideoPresentation.Protocol.Value;
                     }
                     
-                    var txVideoPresentationId = callQualityData.MediaChannels.FirstOrDefault().OutgoingVideoChannel.FirstOrDefault(ch => ch.ChannelRole.Value == "Presentation").id;
-                    var txVideoPresentationDiag = callQualityData.CallDiagnostics.FirstOrDefault(cd => cd.id == dataCallId).Channels.OutgoingVideoChannel.FirstOrDefault(ch => ch.id == txVideoPresentationId).Netstat.FirstOrDefault();
+                    var txVideoPresentationId = callQualityData.MediaChannels.FirstOrDefault().OutgoingVideoChannel.FirstOrDefault(ch => ch.ChannelRole.Value == "Presentation")?.id;
+                    var txVideoPresentationDiag = callQualityData.CallDiagnostics.FirstOrDefault(cd => cd.id == dataCallId).Channels.OutgoingVideoChannel.FirstOrDefault(ch => ch.id == txVideoPresentationId)?.Netstat.FirstOrDefault();
                     if (txVideoPresentationDiag != null)
                     {
                         call.TxPresentation.BitRate = txVideoPresentationDiag.ChannelRate.Value;

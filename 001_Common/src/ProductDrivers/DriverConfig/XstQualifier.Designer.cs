@@ -200,11 +200,12 @@ namespace Sellano.Codec.D3 {
                     else if (qualifierOrMapOrError is XstMapping)
                     {
                         var map = qualifierOrMapOrError as XstMapping;
-                        if (transContext.IsNestedTransform() && map.expr.Contains("${}"))
+                        // without a transformer there is no object to map onto
+                        if (transContext != null && transContext.IsNestedTransform() && map.expr.Contains("${}"))
                         {
                             bNestedTransform = true;
                         }
-                        targetObj = transContext.currentObject;
+                        targetObj = transContext != null ? transContext.currentObject : null;
                         if (targetObj != null)
                         {
                             object obj = map.Execute(transContext, targetObj);

@@ -167,6 +167,8 @@ namespace Sellano.Codec
                             {
                                 MergeCallParticipant(participant, newParticipant);
                                 logger.Debug(string.Format("CallParticipantListener: {0} already exists. {1}", participant.DisplayName, LogHelper.LogLine()));
+                                if (OnCallChange != null)
+                                    OnCallChange(_statusTracker.CallStatusList);
                                 return;
                             }
                         }

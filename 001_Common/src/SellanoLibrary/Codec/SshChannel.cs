@@ -170,7 +170,7 @@ namespace Sellano.Codec.D3
                 // exit out if we exceed the maximum read timeout duration.
             } while (DateTime.Now.CompareTo(eotTime) < 0);
 
-            if (DateTime.Now >= eotTime)
+            if (!eod && DateTime.Now >= eotTime)
                 throw new Exception("Read Timeout");
 
             return eod;
@@ -507,7 +507,7 @@ namespace Sellano.Codec.D3
                 logger.Debug("({0}) Error response for command: {1} \nResponse: {2}", ChannelDescription, cmd, data);
             }
 
-            byte[] byteArray = Encoding.ASCII.GetBytes(data.ToCharArray());
+            byte[] byteArray = Encoding.UTF8.GetBytes(data.ToCharArray());
 
             MemoryStream stream = new MemoryStream(byteArray);
             StreamReader reader = new StreamReader(stream);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Sellano.Common;
 
 namespace Sellano.Codec.D3
@@ -27,16 +28,14 @@ namespace Sellano.Codec.D3
 
                 while ((line = reader.ReadLine()) != null)
                 {
-                    foreach(string match in fbRouter.routingMatchList)
+                    // a line that any routing rule matches is feedback; any other line is response
+                    if (fbRouter.routingMatchList.Cast<string>().Any(match => fbRouter.FeedbackRouterMatch(line, match)))
                     {
-                        if(fbRouter.FeedbackRouterMatch(line, match))
-                        {
-                            NotifyOnInput(line);
-                        }
-                        else if(!string.IsNullOrEmpty(line))
-                        {
-                            AppendLine(line);
-                        }
+                        NotifyOnInput(line);
+                    }
+                    else if (!string.IsNullOrEmpty(line))
+                    {
+                        AppendLine(line);
                     }
                 }
             }

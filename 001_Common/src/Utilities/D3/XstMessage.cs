@@ -141,6 +141,8 @@ using System.Text;
 				//This means that we are trying to use custom code . Use   this.Custom or    this.CustomType
 				//to find the class that is implementing the functionality and invoke the 
 				//interfaces.
+				// the custom message reads the evaluated send; the template is put back for the next execution
+				string sendTemplate = this.send;
 				try
 				{
 					Type customType = Type.GetType(impl);
@@ -164,6 +166,10 @@ using System.Text;
 					logger.Error("Exception processing custom message: {0}", ex.Message);
 					return null;
 				}
+				finally
+				{
+					this.send = sendTemplate;
+				}
 			}
 			//Part of fix for FB5506
 			else
@@ -184,6 +190,7 @@ using System.Text;
 				// normal processing
 				var tmp_dataMarkers = ctx._ioChannel.EndOfDataMarkers.ToArray();
 				string strInputData;
+				int origTimeoutValue = ctx._ioChannel.TimeOutValue;
 
 				try
 				{
@@ -203,7 +210,6 @@ using System.Text;
 						}
 					}
 
-					int origTimeoutValue = ctx._ioChannel.TimeOutValue;
 					if (this.timeout != 0 && this.timeout != ctx._ioChannel.TimeOutValue && this.timeout > ctx._ioChannel.TimeOutValue)   // If we have an overriden TimeOut
 					{
 						ctx._ioChannel.TimeOutValue = this.timeout;
@@ -216,11 +222,10 @@ using System.Text;
 					{
 						strInputData = FixTracerouteRawResponse(strInputData);
 					}
-
-					if (this.timeout != 0) { ctx._ioChannel.TimeOutValue = origTimeoutValue; }
 				}
 				finally
 				{
+					if (this.timeout != 0) { ctx._ioChannel.TimeOutValue = origTimeoutValue; }
 					if (!string.IsNullOrEmpty(this.forceExpect))
 					{
 						ctx._ioChannel.EndOfDataMarkers.Clear();

@@ -11,6 +11,7 @@ namespace Sellano.Common
         private static readonly char[] Semicolon = new[] { ';' };
         private static readonly char[] SemicolonAndNewline = new[] { ';', '\n' };
         private const string EscSemicolon = "%3B";
+        private const string KeyStart = @"(?<=^|;\s*)";
 
         public static IDictionary<string, string> DecomposeData(string data)
         {
@@ -92,7 +93,8 @@ namespace Sellano.Common
             foreach (var data in parsedNewData)
             {
                 var segment = data + ";";
-                if (existing.Contains(segment))
+                // a key starts the data or follows a ';', so that "a=" does not stand for "ba="
+                if (Regex.IsMatch(existing, KeyStart + Regex.Escape(segment)))
                 {
                     continue;
                 }
@@ -104,7 +106,7 @@ namespace Sellano.Common
                 }
 
                 var key = data.Substring(0, delim + 1);
-                var exists = existing.Contains(key);
+                var exists = Regex.IsMatch(existing, KeyStart + Regex.Escape(key));
                 if (exists == false)
                 {
                     existing += segment;
@@ -112,7 +114,7 @@ namespace Sellano.Common
                 }
 
                 // override value w/ new expression
-                existing = Regex.Replace(existing, string.Format("({0}.*?;)", Regex.Escape(key)), segment.Replace("$", "$$"));
+                existing = Regex.Replace(existing, string.Format("{0}({1}.*?;)", KeyStart, Regex.Escape(key)), segment.Replace("$", "$$"));
             }
 
             return existing;

@@ -429,6 +429,8 @@ namespace Sellano.Common
                 Console.WriteLine(e.Message);
                 fin.Close();
                 fout.Close();
+                // the wrong key or corrupted content: the caller must not take the output for the result
+                throw;
             }
             catch (NullReferenceException e)
             {

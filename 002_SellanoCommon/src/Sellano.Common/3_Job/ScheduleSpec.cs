@@ -68,7 +68,8 @@ namespace Sellano.Common
 
             var timePrevLocal = GetValidTime(ref last, timeZone);
 
-            var offset = timeZone.GetUtcOffset(now);
+            // the offset of the scheduled day, which a daylight saving change may set apart from today's
+            var offset = timeZone.GetUtcOffset(new DateTime(timePrevLocal.Year, timePrevLocal.Month, timePrevLocal.Day, Hour.Value, _minute, 0));
             var timeSpecDay = new DateTimeOffset(timePrevLocal.Year, timePrevLocal.Month, timePrevLocal.Day, Hour.Value, _minute, 0, 0, offset);
             var timeSpec = timeSpecDay.LocalDateTime;
             if (last < timeSpec)

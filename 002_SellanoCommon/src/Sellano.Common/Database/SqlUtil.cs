@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Linq;
@@ -130,9 +131,10 @@ namespace Sellano.Common.Database
 			if ( windowsAuth )
 			{
 				MsSqlProvider provider = GetInstalledProvider();
+				// The managed SqlClient needs no native driver: use default OLE DB if none is registered
 				if ( provider == MsSqlProvider.None )
 				{
-					throw new NotSupportedException( "Could not identify installed provider/driver" );
+					provider = MsSqlProvider.SQLOLEDB;
 				}
 				return ConstructConnectionString( provider, server, db );
 			}
@@ -158,12 +160,12 @@ namespace Sellano.Common.Database
 					provider = MsSqlProvider.SQLOLEDB;
 				}
 
-				sw.Write( "Data Source={0};", server );
-				sw.Write( "Initial Catalog={0};", db );
+				sw.Write( "Data Source={0};", QuoteValue( server ) );
+				sw.Write( "Initial Catalog={0};", QuoteValue( db ) );
 				sw.Write( "Connect Timeout=3;" );
 				// Sql using normal username/password authentication
-				sw.Write( "User ID={0};", user );
-				sw.Write( "Password='{0}'", pass );
+				sw.Write( "User ID={0};", QuoteValue( user ) );
+				sw.Write( "Password='{0}'", ( pass ?? "" ).Replace( "'", "''" ) );
 				return sw.ToString();
 			}
 		}
@@ -178,13 +180,24 @@ namespace Sellano.Common.Database
 			var sb = new StringBuilder();
 			using ( var sw = new System.IO.StringWriter( sb ) )
 			{
-				sw.Write( "Data Source={0};", server );
-				sw.Write( "Initial Catalog={0};", db );
+				sw.Write( "Data Source={0};", QuoteValue( server ) );
+				sw.Write( "Initial Catalog={0};", QuoteValue( db ) );
 				sw.Write( "Connect Timeout=3;" );
 				// Windows Authentication SQL server
 				sw.Write( "Integrated Security=SSPI" );
 				return sw.ToString();
 			}
+		}
+
+		/// <summary>
+		///     Quotes a connection string value, as the connection string syntax asks, where it holds a separator or a quote.
+		/// </summary>
+		/// <param name="value">Server, database or user name.</param>
+		private static string QuoteValue(string value)
+		{
+			var pair = new StringBuilder();
+			DbConnectionStringBuilder.AppendKeyValuePair( pair, "v", value ?? "" );
+			return pair.ToString( 2, pair.Length - 2 );
 		}
 
 		/// <summary>

@@ -63,10 +63,9 @@ namespace Sellano.Common.Expression
 			{
 				throw new Exception( "DataSource definition '" + variableName + "' not found" );
 			}
-			IXPathNavigable xdoc = ds.Get( parent );
 			if ( xpath == null )
 			{
-				return xdoc.CreateNavigator().Select( "." );
+				return ds.Get( parent ).CreateNavigator().Select( "." );
 			}
 			string xpathIfEmpty = null;
 			int i = xpath.IndexOf( "??" );
@@ -98,6 +97,7 @@ namespace Sellano.Common.Expression
 			XPathNodeIterator ni;
 			try
 			{
+				IXPathNavigable xdoc = ds.Get( parent );
 				ni = xdoc.CreateNavigator().Select( xp.Trim() );
 				if ( ni.Count > 0 || xpathIfEmpty == null )
 				{
@@ -118,7 +118,7 @@ namespace Sellano.Common.Expression
 			{
 				var constNodeText = xpathIfEmpty.Substring( 1, xpathIfEmpty.Length - 2 ) ?? "";
 				var constnodeValue = ExpressionUtil.Eval( parent, constNodeText );
- 				var constDoc = new XPathDocument( new StringReader( "<t>" + constnodeValue + "</t>" ) );
+ 				var constDoc = new XPathDocument( new StringReader( "<t>" + System.Security.SecurityElement.Escape( constnodeValue ) + "</t>" ) );
 				return constDoc.CreateNavigator().Select("/t");
 			}
 			return Eval( parent, xpathIfEmpty );

@@ -226,7 +226,7 @@ namespace Sellano.Common.UI
             //initialize UI based on data read
             chkProxyAuth.Enabled = textBoxProxyUrl.Enabled = textBoxProxyPort.Enabled = chkProxy.Checked;
 
-            chkProxyAuth.Checked = !string.IsNullOrEmpty(textBoxProxyUsername.Text);
+            chkProxyAuth.Checked = chkProxy.Checked && !string.IsNullOrEmpty(textBoxProxyUsername.Text);
             textBoxProxyUsername.Enabled = textBoxProxyPassword.Enabled = chkProxyAuth.Checked && chkProxy.Checked;
         }
 

@@ -174,7 +174,7 @@ namespace Sellano.Common.UI
             if (controlToScale.GetType().ToString().Contains("iButton"))
             {
                 newWidth = (int)Math.Round(originalControl.Size.Width * widthScale);
-                newHeight = (int)Math.Round(originalControl.Size.Width / ratio);
+                newHeight = (int)Math.Round(newWidth / ratio);
             }
             else
             {

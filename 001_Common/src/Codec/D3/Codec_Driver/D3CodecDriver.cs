@@ -293,7 +293,8 @@ namespace Sellano.Codec.D3
 
                             if (HasCapability(Capability.Traceroute))
                             {
-                                // Create Traceroute channel
+                                // Create Traceroute channel, in place of one that an earlier command channel made
+                                if (tracerouteChannel != null) tracerouteChannel.Dispose();
                                 var tracerouteIO = ioFactory.CreateIoChannel();
                                 this.tracerouteChannel = new D3CommandChannel(this, driverContext, this._codecDef, _codecInfo, tracerouteIO, eodList, x.protocol);
                                 ((D3CommandChannel)tracerouteChannel).SetContextDescription("Traceroute");
@@ -352,6 +353,7 @@ namespace Sellano.Codec.D3
                     }
 
                     if (feedbackChannel != null) feedbackChannel.Dispose();
+                    if (tracerouteChannel != null) tracerouteChannel.Dispose();
                     logger.Error(e, "Error creating driver.");
                     throw e;
                 }
@@ -435,19 +437,21 @@ namespace Sellano.Codec.D3
             logger.Trace("{0} started.", LogHelper.LogMethod("ProcessDriverVariables"));
             if (driverContext.LocalVariables.ContainsKey("PingCommand"))
             {
-                //Assign the value if gurantee the existence by initial value
-                object pingCmd = feedbackChannel.PingCommand;
+                //Assign the value if gurantee the existence by initial value; an snmp channel comes before the feedback channel
+                object pingCmd = feedbackChannel != null ? feedbackChannel.PingCommand : null;
                 driverContext.LocalVariables.TryGetValue("PingCommand", out pingCmd);
 
                 //Command channel side
                 XstCommandChannelProtocol protocol = this.DriverDefinition.GetDefaultConnectionProtocol();
-                commandChannel[protocol].PingCommand = (string)pingCmd;
+                if (commandChannel.ContainsKey(protocol))
+                    commandChannel[protocol].PingCommand = (string)pingCmd;
 
                 //Feedback channel side
-                feedbackChannel.PingCommand = (string)pingCmd;
+                if (feedbackChannel != null)
+                    feedbackChannel.PingCommand = (string)pingCmd;
             }
 
-            if (driverContext.LocalVariables.ContainsKey("ForceFeedbackCommand"))
+            if (driverContext.LocalVariables.ContainsKey("ForceFeedbackCommand") && feedbackChannel != null)
             {
                 object ffc = feedbackChannel.ForceFeedbackCommand;
                 driverContext.LocalVariables.TryGetValue("ForceFeedbackCommand", out ffc);

@@ -182,7 +182,8 @@ namespace Sellano.Codec.D3
             logger.Trace("{0} started.", LogHelper.LogMethod());
             try {
                 Object o = "";
-                ((D3CodecDriver)Parent).driverContext.LocalVariables.TryGetValue("CameraCount", out o);
+                if (!((D3CodecDriver)Parent).driverContext.LocalVariables.TryGetValue("CameraCount", out o))
+                    return 1;
                 return Convert.ToInt32((String)o);
             }
             catch (Exception) {

@@ -253,7 +253,7 @@ namespace Sellano.Codec.D3
             _feedbackContext._ioChannel.OnInit += this.OnInit;
             _feedbackContext._ioChannel.OnConnectionEstablished += this.OnConnectionEstablished;
             _feedbackContext._ioChannel.ChannelId = _codecInfo.EndpointId;
-            _feedbackContext._ioChannel.EndOfDataMarkers.AddRange(_endOfData);
+            _feedbackContext._ioChannel.EndOfDataMarkers.AddRange(_endOfData.FindAll(m => !_feedbackContext._ioChannel.EndOfDataMarkers.Contains(m)));
         }
 
         public override void UnregisterIoInterface()
@@ -262,6 +262,7 @@ namespace Sellano.Codec.D3
             if (_feedbackContext._ioChannel.HasChannelIoInterface == true)
             {
                 _feedbackContext._ioChannel.OnError -= this.OnNetworkError;
+                _feedbackContext._ioChannel.OnInit -= this.OnInit;
                 _feedbackContext._ioChannel.OnConnectionEstablished -= this.OnConnectionEstablished;
                 _feedbackContext._ioChannel.ioClose();
             }
@@ -581,7 +582,7 @@ namespace Sellano.Codec.D3
             {
                 return;
             }
-            else if (input.Equals(this._endOfData))
+            else if (this._endOfData.Contains(input))
             {
                 return;
             }
@@ -652,14 +653,15 @@ namespace Sellano.Codec.D3
 
             // Kill the feedback poll thread
             var tries = 0;
-            while (tries < 100)
+            // no worker thread when the init script failed before starting it
+            while (_workerThread != null && tries < 100)
             {
                 System.Threading.Thread.Sleep(200);
                 if (_workerThread.IsAlive == false)
                     break;
                 tries++;
             }
-            if (_workerThread.IsAlive)
+            if (_workerThread != null && _workerThread.IsAlive)
             {
                 logger.Error("Aborting polling thread {0} ({1})", _threadName, _codecInfo.EndpointId);
                 _workerThread.Abort();

@@ -49,9 +49,9 @@ namespace Sellano.Codec.D3
             string msg = LogHelper.LogMethod() + " started. Parameters: objArray: (empty - " + (objArray == null) + ")";
             logger.Trace(msg);
 
-            _pendingCount--;
             if (objArray == null)
             {
+                _pendingCount--;
                 if (_pendingCount < 0)
                 {
                     _callback(_entries);
@@ -96,6 +96,8 @@ namespace Sellano.Codec.D3
             }
             finally
             {
+                // this listing is done once its folders are: the last one to finish calls back
+                _pendingCount--;
                 if (_pendingCount < 0)
                 {
                     _callback(_entries);

@@ -91,13 +91,16 @@ namespace Sellano.Codec.D3
                     () =>
                     {
                         var tracerouteData = TracerouteRemoteCaller(remoteAlias);
-                        if (tracerouteData != null)
+                        lock (_lockCollectionByAlias)
                         {
-                            logger.Debug("Background collection of traceroute data has succeeded. Storing it in our dictionary. Alias: {0}.", remoteAlias);
-                            _tracerouteBackgroundResults[remoteAlias] = tracerouteData;
-                        }
+                            if (tracerouteData != null)
+                            {
+                                logger.Debug("Background collection of traceroute data has succeeded. Storing it in our dictionary. Alias: {0}.", remoteAlias);
+                                _tracerouteBackgroundResults[remoteAlias] = tracerouteData;
+                            }
 
-                        _aliasesInProgress.Remove(remoteAlias);
+                            _aliasesInProgress.Remove(remoteAlias);
+                        }
                     };
 
                 if (_tracerouteCollectionTask == null)
@@ -109,7 +112,7 @@ namespace Sellano.Codec.D3
                 else
                 {
                     logger.Debug("Starting background collection of traceroute data using existing task continuation. Alias: {0}.", remoteAlias);
-                    _tracerouteCollectionTask.ContinueWith(task => collectionAction());
+                    _tracerouteCollectionTask = _tracerouteCollectionTask.ContinueWith(task => collectionAction());
                 }
             }
         }
@@ -123,7 +126,10 @@ namespace Sellano.Codec.D3
             logger.Trace("{0} started. Parameters: remoteAlias= {1}", LogHelper.LogMethod(), remoteAlias);
             remoteAlias = NormalizeAlias(remoteAlias);
 
-            return _tracerouteBackgroundResults.ContainsKey(remoteAlias) ? _tracerouteBackgroundResults[remoteAlias] : null;
+            lock (_lockCollectionByAlias)
+            {
+                return _tracerouteBackgroundResults.ContainsKey(remoteAlias) ? _tracerouteBackgroundResults[remoteAlias] : null;
+            }
         }
 
         private Traceroute GetTracerouteDataForRemoteIp(string remoteIp)

@@ -39,7 +39,7 @@ namespace Sellano.Codec.AvControl
             {
                 try
                 {
-                    using (var networkStream = new NetworkStream(SocketUtil.ConnectSocket(_info.Host, _info.Port)))
+                    using (var networkStream = new NetworkStream(SocketUtil.ConnectSocket(_info.Host, _info.Port), true))
                     {
                         networkStream.ReadTimeout = 2000;
 

@@ -150,7 +150,7 @@ namespace Sellano.Codec.D3
             _feedbackContext._ioChannel.OnInit += OnInit;
             _feedbackContext._ioChannel.OnConnectionEstablished += OnConnectionEstablished;
             _feedbackContext._ioChannel.ChannelId = _codecInfo.EndpointId;
-            _feedbackContext._ioChannel.EndOfDataMarkers.AddRange(_endOfData);
+            _feedbackContext._ioChannel.EndOfDataMarkers.AddRange(_endOfData.FindAll(m => !_feedbackContext._ioChannel.EndOfDataMarkers.Contains(m)));
         }
 
         public override void UnregisterIoInterface()
@@ -162,6 +162,7 @@ namespace Sellano.Codec.D3
             }
             _feedbackContext._ioChannel.OnInput -= OnFeedback;
             _feedbackContext._ioChannel.OnError -= OnNetworkError;
+            _feedbackContext._ioChannel.OnInit -= OnInit;
             _feedbackContext._ioChannel.OnConnectionEstablished -= OnConnectionEstablished;
 
             _feedbackContext._ioChannel.ioClose();
@@ -433,7 +434,8 @@ namespace Sellano.Codec.D3
         public override void Dispose()
         {
             logger.Trace("Feedback {0} started.", LogHelper.LogMethod());
-            if ((_good) || (!bNotifiedOfConnection))
+            // not yet disposed, whether or not the channel is still good
+            if (_feedbackContext._ioChannel != null)
             {
                 System.Threading.Thread.Sleep(500);
                 UnregisterIoInterface();
@@ -480,7 +482,7 @@ namespace Sellano.Codec.D3
         public object ToNormalized(object value)
         {
             logger.Trace("D3IntegerNormalizer {0} started. Parameters: value: ({1})", LogHelper.LogMethod(), (int)value);
-            return (((int)value - _nativeMin) * 100.0) / (_nativeMax - _nativeMin) + 0.5;
+            return (int)((((int)value - _nativeMin) * 100.0) / (_nativeMax - _nativeMin) + 0.5);
         }
     }
 

@@ -138,6 +138,8 @@ namespace Sellano.Codec
 			{
 				InterfaceMap.Remove(typeof (T));
 			}
+			if (typeof(T) == typeof(ICodecRawInterface)) _rawInterface = null;
+			if (typeof(T) == typeof(ICodecBasicInterface)) _basicInterface = null;
 		}
 
 		/// <summary>
@@ -147,7 +149,8 @@ namespace Sellano.Codec
 		/// <returns></returns>
 		public T GetInterface<T>() where T : ICodecInterface
 		{
-			return (T) InterfaceMap[typeof (T)];
+			ICodecInterface implementation;
+			return InterfaceMap.TryGetValue(typeof (T), out implementation) ? (T) implementation : default(T);
 		}
 
 		/// <summary>

@@ -77,16 +77,17 @@ namespace Sellano.Codec
 					{
 						var newArr = (object[]) newVal;
 						var oldArr = (object[]) oldVal;
-						if (newArr.Length != oldArr.Length) return newArr;
-						for (int i = 0; i < newArr.Length; i++)
+						// a changed array is a change, and is stored below like any other value
+						if (newArr.Length != oldArr.Length) res = newArr;
+						for (int i = 0; res == null && i < newArr.Length; i++)
 						{
 							var n = newArr[i];
 							var o = oldArr[i];
-							if(!n.Equals(o)) return newVal;
+							if(!n.Equals(o)) res = newVal;
 						}
-						return null;
+						if (res == null) return null;
 					}
-					if (!newVal.Equals(oldVal))
+					else if (!newVal.Equals(oldVal))
 					{
 						res = newVal;
 					}
@@ -209,7 +210,7 @@ namespace Sellano.Codec
 			{
 				cast.Add((T) val);
 			}
-			else
+			else if (val != null)
 			{
 				foreach (object o in (object[]) val)
 				{

@@ -83,7 +83,7 @@ namespace Sellano.Codec
         public LayoutInfo(LayoutInfo srclayout) 
         {
             MaxNumFrames = srclayout.MaxNumFrames;
-            codecLayout = null;
+            codecLayout = srclayout.codecLayout;
 
             LayoutID = srclayout.LayoutID;
             OutputID = srclayout.OutputID;
@@ -93,7 +93,9 @@ namespace Sellano.Codec
             FrameInfo = new ArrayList(MaxNumFrames + 1);
             for (int i = 0; i < MaxNumFrames + 1; i++)
             {
-                FrameInfo.Add(EmptyFrame);
+                // a copy of each of the source's frames; its empty slots stay empty
+                var srcframe = (LayoutFrameInfo)srclayout.FrameInfo[i];
+                FrameInfo.Add(srcframe.FrameID == -1 ? EmptyFrame : new LayoutFrameInfo(srcframe));
             }
         }
 
@@ -125,6 +127,11 @@ namespace Sellano.Codec
             // first compact the list
             CompactFrameList();
             int index = MaxNumFrames;
+            if (((LayoutFrameInfo)FrameInfo[index]).FrameID != -1)
+            {
+                logger.Trace(string.Format("AddFrame: error, all frame slots are occupied."));
+                return -1;
+            }
             int frameId =  codecLayout.AddFrame(LayoutID.ToString(), index.ToString(), frame);
             if (frameId == -1)
             {
@@ -256,7 +263,9 @@ namespace Sellano.Codec
 
         public void Clear()
         {
-            FrameInfo.Clear();
+            // every slot stays, emptied
+            for (int i = 0; i < FrameInfo.Count; i++)
+                FrameInfo[i] = EmptyFrame;
         }
 
         public LayoutFrameInfo GetFrame(int FrameID)
