@@ -55,7 +55,6 @@ namespace Sellano.Common
 
         public DateTime Next(DateTime last, TimeZoneInfo timeZone)
         {
-            var now = DateTime.Now;
             if (Hour.HasValue == false)
             {
                 last = last.AddSeconds(_interval);
