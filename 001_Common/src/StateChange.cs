@@ -14,7 +14,7 @@ namespace Sellano.Codec
 		/// </summary>
 		public StateChangeChecker()
 		{
-			AddDelegate("Status/Call", DiffUtil.DiffCallStats);
+			AddDelegate(FeedbackPath.StatusCall, DiffUtil.DiffCallStats);
 		}
 
 		/// <summary>

@@ -41,7 +41,7 @@ namespace Sellano.Codec.AvControl
                 {
                     using (var networkStream = new NetworkStream(SocketUtil.ConnectSocket(_info.Host, _info.Port), true))
                     {
-                        networkStream.ReadTimeout = 2000;
+                        networkStream.ReadTimeout = ReadTimeout;
 
                         var response = ReadFrom(networkStream);
                         if (!string.IsNullOrEmpty(response))
