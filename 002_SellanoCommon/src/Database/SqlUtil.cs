@@ -482,7 +482,7 @@ namespace Sellano.Common.Database
 						// Add parameters and values
 						while (parametersEnumerator.MoveNext() && valuesEnumerator.MoveNext())
 						{
-							cmd.Parameters.Add( new SqlParameter( parametersEnumerator.Current, (object)valuesEnumerator.Current ) );
+							cmd.Parameters.Add( new SqlParameter( parametersEnumerator.Current, valuesEnumerator.Current ) );
 						}
 
 						// Execute the stored procedure
